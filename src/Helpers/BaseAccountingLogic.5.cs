@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using Talrenia.Accounting.Data;
+using Talrenia.Common.Models;
+
+namespace Talrenia.Accounting.Helpers
+{
+    public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEquatable<TKey>
+    {
+        public virtual decimal GetOpenPurchaseOrders(TKey CompanyID)
+        {
+            decimal val = 0;
+            // Received quantity is summed per detail inside the query. The nullable cast with ?? 0
+            // makes a line with no transactions count as zero received.
+            var qry = db.POHeader.Join(
+                        db.PODetail,
+                        s => s.IDPOHeader,
+                        d => d.POHeaderID,
+                        (s, d) => new { s, d })
+                        .Where(w =>
+                            (w.s.POHeaderStatusSys == "Accepted" || w.s.POHeaderStatusSys == "Partial")
+                            && w.s.POToCompanyID.Equals(CompanyID))
+                        .Select(x => new
+                        {
+                            x.s.POHeaderTypeSys,
+                            QuantityOrdered = x.d.Quantity,
+                            x.d.Cost,
+                            QuantityReceived = db.ItemTransaction.Where(i => i.TableName == "PODetail" && i.RecordID.Equals(x.d.IDPODetail)).Sum(rc => (decimal?)rc.Quantity) ?? 0
+                        }).ToList();
+            // Open value of an order line is unreceived quantity times cost. For example, 10
+            // ordered, 4 received, cost 2.50 gives (10 - 4) * 2.50 = 15.
+            var qryOrder = qry.Where(s => s.POHeaderTypeSys == "Purchase Order").Sum(s => (s.QuantityOrdered - s.QuantityReceived) * s.Cost);
+            // Received quantity is added here, not subtracted, for returns. For example, 3
+            // returned plus 1 received at cost 5 gives 20, which is taken off the order total.
+            var qryReturn = qry.Where(s => s.POHeaderTypeSys == "Purchase Return").Sum(s => (s.QuantityOrdered + s.QuantityReceived) * s.Cost);
+            val = qryOrder - qryReturn;
+            return val;
+        }
+
+        public virtual decimal GetItemOnPurchaseOrders(TKey id)
+        {
+            decimal val = 0;
+            var poHeaders = db.PODetail.Join(
+                    db.POHeader,
+                    d => d.POHeaderID,
+                    h => h.IDPOHeader,
+                    (d, h) => new { d, h })
+                    .Where(s => s.d.ItemMasterID.Equals(id) &&
+                        (s.h.POHeaderStatusSys == "Accepted" || s.h.POHeaderStatusSys == "Partial"))
+                    .Select(x => new { detail = x.d, HeaderStatus = x.h.POHeaderStatusSys }).ToList();
+
+
+            if (poHeaders.Count > 0)
+            {
+                decimal r = poHeaders.Where(p => p.detail.PODetailTypeSys == "Purchase").Sum(p => p.detail.Quantity);
+                decimal etr = poHeaders.Where(p => p.detail.PODetailTypeSys == "Return").Sum(p => p.detail.Quantity);
+                val = val + r - etr;
+            }
+
+            // Only lines on Partial headers can have receipts, so Accepted lines keep their full
+            // ordered quantity.
+            var poDetailIds = poHeaders.Where(p => p.HeaderStatus == "Partial").Select(p => p.detail.IDPODetail).ToList();
+            var items = db.ItemTransaction.Where(t => t.TableName == "PODetail" && poDetailIds.Contains(t.RecordID)).ToList();
+
+            if (items.Count > 0)
+            {
+                // Transactions of type PR add to the open quantity and PO transactions subtract
+                // from it. This is the reverse of the Purchase/Return netting above.
+                decimal r = items.Where(t => t.ItemTransactionTypeSys == "PR").Sum(p => p.Quantity);
+                decimal etr = items.Where(t => t.ItemTransactionTypeSys == "PO").Sum(p => p.Quantity);
+                val = val + r - etr;
+            }
+
+            return val;
+        }
+
+        public virtual DateTime? GetPaymentTermDueDate(TKey PaymentTermID, DateTime BasisDate)
+        {
+            var term = db.PaymentTerm.Find(PaymentTermID);
+            DateTime _date;
+            if (term != null)
+            {
+                if (term.TermTypeSys == "Prox")
+                {
+                    // This throws if ClosingDay does not exist in the basis month, for example 31
+                    // in a 30-day month.
+                    _date = new DateTime(BasisDate.Year, BasisDate.Month, term.ClosingDay);
+                    // On or after the closing day the due date moves to the same day of the next
+                    // month.
+                    if (BasisDate.Day >= term.ClosingDay)
+                        _date = _date.AddMonths(1);
+                }
+                else
+                    _date = BasisDate.AddDays((double)term.DueDays);
+            }
+            else
+            {
+                // An unknown term falls back to the basis date itself, so null is never returned.
+                _date = BasisDate;
+            }
+            return _date;
+        }
+    }
+}
