@@ -5,14 +5,9 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Talrenia.Accounting.Data;
 using Talrenia.Accounting.ViewModels;
-using Talrenia.EFCore;
 using Talrenia.Common.Helpers;
 using Talrenia.Common.Models;
-using Talrenia.EFCore.Models.Exceptions;
 using Talrenia.Accounting.ViewModels.GLHeader;
-using Talrenia.Accounting.ViewModels.BankAccount;
-using Talrenia.Accounting.ViewModels.ScratchCheckRegister;
-using Talrenia.Common.BaseClasses;
 
 namespace Talrenia.Accounting.Helpers
 {

@@ -1,14 +1,12 @@
 using Talrenia.Common.EFCore;
 using Talrenia.Common.Helpers;
 using Talrenia.Common.Models;
-using Talrenia.Common.ViewModels;
 using Talrenia.Accounting.Data;
 using Talrenia.Accounting.ViewModels.GLHeader;
 using System.Linq;
 using System;
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
-using Talrenia.Accounting.Services;
 using Talrenia.EmailNote.Helpers;
 
 namespace Talrenia.Accounting.Helpers

@@ -106,6 +106,8 @@ namespace Talrenia.Accounting.Helpers
             public string Description { get; set; }
             public string GLAccountNumber { get; set; }
             public string NextCheck { get; set; }
+            public bool IsValid { get; set; }
+            public string Error { get; set; }
         }
 
         public class PurchaseDiscountFields

@@ -127,7 +127,7 @@ namespace Talrenia.Accounting.Helpers
             var result = new GLAccountNumberValidResult();
             result.IsValid = true;
 
-            var glaccount = await db.GLAccount.FirstOrDefaultAsync(c => c.AccountNumber == accountNumber);
+            var glaccount = await db.GLAccount.FirstOrDefaultAsync(c => c.AccountNumber.ToString() == accountNumber);
             if (glaccount != null)
             {
                 result.Error = null;

@@ -115,7 +115,7 @@ namespace Talrenia.Accounting.Helpers.GL
         /// the row with the same ID is excluded so saving an existing account does not match
         /// itself.
         /// </summary>
-        private bool duplicateAccountExists(Common.Models.IGLAccount<TKey> account)
+        private bool duplicateAccountExists(Models.IGLAccount<TKey> account)
         {
             return db.GLAccount.Any(a => a.AccountNumber == account.AccountNumber &&
                 a.Segment1 == account.Segment1 &&

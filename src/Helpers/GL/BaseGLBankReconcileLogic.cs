@@ -2,14 +2,12 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Talrenia.Common.Logic;
 using Talrenia.Common.EFCore;
 using Talrenia.Common.Models;
 using Talrenia.Accounting.Data;
 using Talrenia.Accounting.ViewModels;
 using Talrenia.Common.Helpers;
 using Microsoft.EntityFrameworkCore;
-using Talrenia.Common.Exceptions;
 using static Talrenia.Common.Helpers.Reflection;
 
 namespace Talrenia.Accounting.Helpers.GL

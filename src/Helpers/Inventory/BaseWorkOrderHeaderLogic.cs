@@ -7,7 +7,7 @@ using Talrenia.Accounting.Data;
 using Talrenia.Accounting.ViewModels.ItemMaster;
 using Talrenia.Accounting.ViewModels.WorkOrderHeader;
 using Talrenia.Common.EFCore;
-using Talrenia.Common.Helpers.Reflection;
+using Talrenia.Common.Helpers;
 using Talrenia.Common.Models;
 using Talrenia.Common.Validation;
 using Talrenia.TelerikReporting;
@@ -43,7 +43,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
             if (vm.ItemMasterID != null)
             {
                 IWorkOrderHeader<TKey> model = db.WorkOrderHeader.New();
-                ReflectionCopy.CopyObject(vm, model);
+                Reflection.ReflectionCopy(vm, model);
                 db.WorkOrderHeader.Add(model);
                 await db.SaveChangesAsync();
 
@@ -77,7 +77,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
             var dates = await db.WorkOrderHeader.Where(a => id.Equals(a.IDWorkOrderHeader)).FirstOrDefaultAsync();
             if (dates != null)
             {
-                ReflectionCopy.CopyObject(dates, vm);
+                Reflection.ReflectionCopy(dates, vm);
                 var item = db.ItemMaster.Find(dates.ItemMasterID);
                 if (item != null)
                 {
@@ -123,7 +123,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
             IWorkOrderHeader<TKey> model = await db.WorkOrderHeader.FindAsync(vm.IDWorkOrderHeader);
             // The view model is copied over the tracked entity, so every field it carries replaces
             // the stored value before any status change below.
-            ReflectionCopy.CopyObject(vm, model);
+            Reflection.ReflectionCopy(vm, model);
 
             if (btnSave == "SaveAccept")
             {
@@ -177,7 +177,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
             // Unlike the header lookup, a missing line throws instead of returning null.
             if (WorkOrderItem == null) throw new RecordNotFoundException("Work Order Item not found.");
             WorkOrderItemViewModel vm = new WorkOrderItemViewModel();
-            ReflectionCopy.CopyObject(WorkOrderItem, vm);
+            Reflection.ReflectionCopy(WorkOrderItem, vm);
             IItemMaster<TKey>? item = db.ItemMaster.Find(vm.ItemMasterID);
             vm.ItemNumber = item?.ItemNumber ?? "";
             vm.ItemDescription = item?.ItemDescription ?? "";
@@ -196,7 +196,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
                     item = db.WorkOrderItem.New();
                     db.WorkOrderItem.Add(item);
                 }
-                ReflectionCopy.CopyObject(vm, item);
+                Reflection.ReflectionCopy(vm, item);
                 await db.SaveChangesAsync();
                 return item.IDWorkOrderItem;
             }
@@ -265,7 +265,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
         {
             IWorkOrderItem<TKey>? woItem = await db.WorkOrderItem.FindAsync(WorkOrderItemID);
             WorkOrderItemViewModel vm = new WorkOrderItemViewModel();
-            ReflectionCopy.CopyObject(woItem, vm);
+            Reflection.ReflectionCopy(woItem, vm);
             vm.IssueQuantity = IssueQuantity;
             vm.TemporaryGUID = TemporaryGUID;
             // The item ID and location code are set after the copy, so they win over whatever the

@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Talrenia.Accounting.Data;
-using Talrenia.Accounting.Helpers.GeneralLedger;
 using Talrenia.Accounting.ViewModels.APApproval;
 using Talrenia.Accounting.ViewModels.CashPaymentHeader;
 using Talrenia.Accounting.ViewModels.GLHeader;
 using Talrenia.Common.EFCore;
 using Talrenia.Common.Helpers;
-using Talrenia.Common.Helpers.Extensions;
-using Talrenia.Common.Helpers.Reflection;
 using Talrenia.Common.Models;
 using Talrenia.Common.Validation;
 

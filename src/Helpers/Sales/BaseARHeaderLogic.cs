@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Talrenia.Common.Models;
 using Talrenia.Common.Helpers;
-using Talrenia.Workflow.Helpers;
 using Talrenia.Accounting.Data;
 using Talrenia.Accounting.ViewModels.ARHeader;
 using Talrenia.Company.Data;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 
 using Talrenia.Accounting.Data;
-using Talrenia.Accounting.Endpoints.Sales.CashReceipt.Models;
 using Talrenia.Accounting.ViewModels;
 using Talrenia.Accounting.ViewModels.ARHeader;
 using Talrenia.Common.EFCore;

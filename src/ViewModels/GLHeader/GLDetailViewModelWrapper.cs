@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using Talrenia.Common.Models;
 using System;
 using Talrenia.Common.Helpers;
-using Talrenia.Accounting.DataTransferObjects.GLHeader;
 
 namespace Talrenia.Accounting.ViewModels.GLHeader
 {

@@ -1,15 +1,8 @@
 using System.ComponentModel.Design;
 using System.Linq.Expressions;
-using Talrenia.Accounting.DataTransferObjects.POHeader;
-using Talrenia.Accounting.DataTransferObjects.AccountingAction;
 using Talrenia.Common.Models;
-using Talrenia.Attachments.Common.ViewModels;
-using Talrenia.Common.Models.Barebones;
-using Talrenia.Common.ViewModels;
-using Talrenia.Company.DataTransferObjects.Barebones;
 using System;
 using Talrenia.EmailNote.Helpers;
-using Talrenia.EmailNote.Interface;
 
 namespace Talrenia.Accounting.ViewModels.POHeader
 {

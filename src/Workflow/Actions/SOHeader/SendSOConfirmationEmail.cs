@@ -24,7 +24,7 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
     /// comes from the workflow's RecordID.
     /// </summary>
     [ActivityAction(DisplayName = "SO Confirmation Email to Sales Rep and Purchasing Agent")]
-    public class SendSOConfirmationEmail<TKey> : ActivityActionBase<TKey, SendSOConfirmationEmailOptions, Common.Models.ISOHeader<TKey>> where TKey : struct, IEquatable<TKey>
+    public class SendSOConfirmationEmail<TKey> : ActivityActionBase<TKey, SendSOConfirmationEmailOptions, Models.ISOHeader<TKey>> where TKey : struct, IEquatable<TKey>
     {
         private IAccountingDbContext<TKey> db;
         private IAttachments<TKey> attachmentsHelper;
@@ -66,7 +66,7 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
         /// Returns without sending when the order has no sales rep, the rep row is not found, or
         /// the rep's address is null or whitespace.
         /// </summary>
-        protected virtual async Task SalesRepEmail(Common.Models.ISOHeader<TKey> soheader)
+        protected virtual async Task SalesRepEmail(Models.ISOHeader<TKey> soheader)
         {
             if (!soheader.SalesRepID.HasValue) return;
             var salesRep = await db.SalesRep.FindAsync(soheader.SalesRepID);
@@ -96,7 +96,7 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
         /// Looks up contacts of the bill-to company titled "Purchasing" that have a non-blank
         /// address. No email is prepared when none match.
         /// </summary>
-        protected virtual async Task PurchasingAgentEmail(Common.Models.ISOHeader<TKey> soheader)
+        protected virtual async Task PurchasingAgentEmail(Models.ISOHeader<TKey> soheader)
         {
 
             // The accounting context is cast to the company context to reach Contact, so the

@@ -11,13 +11,12 @@ using Microsoft.EntityFrameworkCore;
 using Talrenia.Attachments.Common.Helpers;
 using Talrenia.EmailNote.Helpers;
 using Talrenia.Accounting.ViewModels.SOHeader;
-using Talrenia.EFCore.Helpers;
 using System.Linq.Expressions;
 
 namespace Talrenia.Accounting.Workflow.Actions.SOHeader
 {
     [ActivityActionAttribute(DisplayName = "Send Shipping Notification to Purchasing Agent")]
-    public class SendShippingNotificationEmail<TKey> : ActivityActionBase<TKey, SendShippingNotificationEmailOptions, Talrenia.Common.Models.ISOHeader<TKey>> where TKey : struct,IEquatable<TKey>
+    public class SendShippingNotificationEmail<TKey> : ActivityActionBase<TKey, SendShippingNotificationEmailOptions, Talrenia.Accounting.Models.ISOHeader<TKey>> where TKey : struct,IEquatable<TKey>
     {
         private IAccountingDbContext<TKey> db;
         private Talrenia.Attachments.Common.Helpers.IAttachments<TKey> attachmentsHelper;
@@ -36,13 +35,13 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
         {
             // FirstOrDefaultAsync returns null when no order matches the workflow record, and
             // PurchasingAgentEmail dereferences soheader without checking.
-            Talrenia.Common.Models.ISOHeader<TKey> soheader = await db.SOHeader.Where(a => a.IDSOHeader.Equals(this.workflow.RecordID)).FirstOrDefaultAsync();
+            Talrenia.Accounting.Models.ISOHeader<TKey> soheader = await db.SOHeader.Where(a => a.IDSOHeader.Equals(this.workflow.RecordID)).FirstOrDefaultAsync();
 
             await PurchasingAgentEmail(soheader);
         }
 
 
-        protected virtual async Task PurchasingAgentEmail(Talrenia.Common.Models.ISOHeader<TKey> soheader)
+        protected virtual async Task PurchasingAgentEmail(Talrenia.Accounting.Models.ISOHeader<TKey> soheader)
         {
             // Only contacts at the bill-to company with title code exactly "Purchasing" and an
             // address that is not null, empty or all whitespace count.
