@@ -116,6 +116,7 @@ namespace Talrenia.Accounting.Helpers.GL
                     ReflectionCopy(detail, newDetail, "IDGLDetail");
                     newDetail.GLDetailTypeSys = detail.GLDetailTypeSys == "Debit" ? "Credit" : "Debit";
                     newDetail.GLHeaderID = NewGLHeaderID;
+                    newDetail.GLHeader = newGLHeader;
                     newGLDetails.Add(newDetail);
                 }
                 db.GLDetail.AddRange(newGLDetails);

@@ -99,7 +99,7 @@ public abstract class BaseGLPeriodLogic<TKey> where TKey : struct, IEquatable<TK
 
 		if (vm.EndDate != null && vm.StartDate != null && vm.EndDate.Value < vm.StartDate.Value) return null;
 
-		var exists = await db.GLPeriod.AnyAsync(p => p.FiscalPeriod == vm.FiscalPeriod && p.FiscalYear == vm.FiscalYear && p != vm);
+		var exists = await db.GLPeriod.AnyAsync(p => p.FiscalPeriod == vm.FiscalPeriod && p.FiscalYear == vm.FiscalYear && !p.IDGLPeriod.Equals(vm.IDGLPeriod));
 
 		if (exists) return null;
 

@@ -1,0 +1,93 @@
+using Talrenia.Accounting.ViewModels;
+using Talrenia.Accounting.ViewModels.GLHeader;
+
+namespace Talrenia.Accounting.Tests;
+
+// The caller's own view models. Most extend the stored record with the screen fields.
+
+public class GLHeaderVM : GLHeader, IGLHeaderViewModel<int>
+{
+    public string EditButton { get; set; }
+    public bool HasEdit { get; set; }
+    public string IDGLHeaderString { get; set; }
+    public string StatusDescription { get; set; }
+}
+
+public class GLDetailVM : IGLDetailViewModel<int>
+{
+    public IGLHeader<int> GLHeader { get; set; }
+    public DateTime? AddDate { get; set; }
+    public string AddUser { get; set; }
+    public decimal Amount { get; set; }
+    public DateTime? ChangeDate { get; set; }
+    public string ChangeUser { get; set; }
+    public int GLAccountID { get; set; }
+    public string GLDetailTypeSys { get; set; }
+    public int GLHeaderID { get; set; }
+    public int IDGLDetail { get; set; }
+    public int AccountNumber { get; set; }
+    public decimal Credit { get; set; }
+    public decimal? CreditAmount { get; set; }
+    public decimal Debit { get; set; }
+    public decimal? DebitAmount { get; set; }
+    public string Description { get; set; }
+    public string DetailTypeDescription { get; set; }
+    public string EditButtonDetail { get; set; }
+    public string GLAccountDescription { get; set; }
+    public string GLAccountNumber { get; set; }
+    public DateTime? PostDate { get; set; }
+    public bool PreventEdit { get; set; }
+}
+
+public class GLAccountVM : GLAccount, IGLAccountViewModel<int>
+{
+    public string Account { get; set; }
+    public decimal CurrentBalance { get; set; }
+}
+
+public class GLDistributionDetailVM : GLDistributionDetail, IGLDistributionDetailViewModel<int>
+{
+    public int AccountNumber { get; set; }
+    public string EditButtonDetail { get; set; }
+    public string GLAccountDescription { get; set; }
+    public string GLAccountNumber { get; set; }
+}
+
+public class GLBankReconcileVM : GLBankReconcile, IGLBankReconcileViewModel<int>
+{
+    public string Description { get; set; }
+    public string GLAccountNumber { get; set; }
+    public decimal ReconcileClearedDeposits { get; set; }
+    public decimal ReconcileClearedWithdrawals { get; set; }
+    public decimal ReconcileEndingBalance { get; set; }
+    public decimal ReconcileStartingBalance { get; set; }
+}
+
+public class GLBankReconcileGridVM : IGLBankReconcileGridViewModel<int>
+{
+    public bool Clear { get; set; }
+    public string CompanyName { get; set; }
+    public DateTime? Date { get; set; }
+    public string DepositBatch { get; set; }
+    public decimal Deposits { get; set; }
+    public string Description { get; set; }
+    public int IDGLBankReconcileGridViewModel { get; set; }
+    public int RecordID { get; set; }
+    public string Reference { get; set; }
+    public decimal Withdrawals { get; set; }
+}
+
+public class GLPeriodVM : IGLPeriod<int>
+{
+    public DateTime? AddDate { get; set; }
+    public string AddUser { get; set; }
+    public DateTime? ChangeDate { get; set; }
+    public string ChangeUser { get; set; }
+    public bool Closed { get; set; }
+    public string Description { get; set; }
+    public DateTime? EndDate { get; set; }
+    public string FiscalPeriod { get; set; }
+    public string FiscalYear { get; set; }
+    public int IDGLPeriod { get; set; }
+    public DateTime? StartDate { get; set; }
+}
