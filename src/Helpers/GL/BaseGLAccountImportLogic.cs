@@ -115,6 +115,9 @@ namespace Talrenia.Accounting.Helpers.GL
                                     // Replaces the typed category with the stored spelling, so the
                                     // sysGL.Contains check during saving matches it exactly.
                                     newRow.GLCategorySys = oSys.Where(p => p.GLCategorySys.ToUpper() == sysCompare).Select(p => p.GLCategorySys).FirstOrDefault();
+                                    // The matched code is kept the same way, so the save looks up
+                                    // the code that passed validation.
+                                    newRow.GLSubcategoryCode = codeCompare;
                                     rowsToImport.Add(newRow);
                                 }
                                 else
@@ -167,10 +170,9 @@ namespace Talrenia.Accounting.Helpers.GL
                                 glaccount.Segment2 = i.Segment2;
                                 glaccount.Description = i.Description;
                                 glaccount.GLCategorySys = !string.IsNullOrWhiteSpace(i.GLCategorySys) && sysGL.Contains(i.GLCategorySys) ? i.GLCategorySys : null;
-                                // This uses the raw cell text, not the normalised code, and also
-                                // accepts a match on Description. If nothing matches, reading Code
-                                // throws, the general catch below takes it, and the row is
-                                // rejected.
+                                // This uses the code matched during validation, and also accepts
+                                // a match on Description. If nothing matches, reading Code throws,
+                                // the general catch below takes it, and the row is rejected.
                                 glaccount.GLSubcategoryCode = !string.IsNullOrWhiteSpace(i.GLSubcategoryCode) ? db.CodeGLSubcategory.Where(a => a.Code == i.GLSubcategoryCode || a.Description == i.GLSubcategoryCode).FirstOrDefault().Code : null;
                                 glaccount.Active = i.Active;
                                 glaccount.BudgetAmount = i.BudgetAmount;
@@ -196,7 +198,7 @@ namespace Talrenia.Accounting.Helpers.GL
                         }
                         catch (DbUpdateException ex)
                         {
-                            var errMessage = ex.InnerException.InnerException.Message;
+                            var errMessage = ex.GetBaseException().Message;
                             res.Add("Error-Line" + (i.RowNumber + 1), errMessage);
                             rejectedRowsCount += 1;
                             // Removing and detaching the failed entity stops the next row's

@@ -274,7 +274,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
                         {
                             // Reports the innermost message, typically the database provider's
                             // error text, against the one-based line number.
-                            var errorMsg = ex.InnerException.InnerException.Message;
+                            var errorMsg = ex.GetBaseException().Message;
                             result.Add("Error-Line" + (entry.RowNumber + 1).ToString(), errorMsg);
                             failCount++;
                             // Removing the failed entity from the context keeps it from being
