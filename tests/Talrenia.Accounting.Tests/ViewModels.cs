@@ -91,3 +91,64 @@ public class GLPeriodVM : IGLPeriod<int>
     public int IDGLPeriod { get; set; }
     public DateTime? StartDate { get; set; }
 }
+
+public class ItemMasterVM : ItemMaster, Talrenia.Accounting.ViewModels.ItemMaster.IItemMasterViewModel<int>
+{
+    public string ItemType { get; set; }
+    public string ItemGroup { get; set; }
+    public decimal QuantityOnHand { get; set; }
+    public decimal OnPurchaseOrders { get; set; }
+    public decimal OnSalesOrders { get; set; }
+    public decimal OnHand { get; set; }
+}
+
+public class ItemLocationVM : ItemLocation, Talrenia.Accounting.ViewModels.ItemMaster.IItemLocationViewModel<int>
+{
+    public string Location { get; set; }
+    public decimal IssueQuantity { get; set; }
+    public string Lot { get; set; }
+    public string Serial { get; set; }
+    public string LotSerialTypeSys { get; set; }
+    public int? ItemLotSerialID { get; set; }
+    public string LotNumber { get; set; }
+    public string SerialNumber { get; set; }
+    public bool SelectLocation { get; set; }
+}
+
+public class ItemBOMVM : ItemBOM, Talrenia.Accounting.ViewModels.ItemMaster.IItemBOMViewModel<int>
+{
+    public string ChildItemNum { get; set; }
+    public string ItemDescription { get; set; }
+    public string ItemNumber { get; set; }
+    public int SequenceCounter { get; set; }
+}
+
+public class MassAdjustmentVM : ItemMaster, Talrenia.Accounting.ViewModels.ItemMaster.IInventoryMassAdjustmentViewModel<int>
+{
+    public string Field { get; set; }
+    public decimal? NewValue { get; set; }
+    public decimal? OldValue { get; set; }
+}
+
+public class WorkOrderHeaderVM : WorkOrderHeader, Talrenia.Accounting.ViewModels.WorkOrderHeader.IWorkOrderHeaderViewModel<int>
+{
+    public string CompanyName { get; set; }
+    public string CompanyNumber { get; set; }
+    public string IssueLocation { get; set; }
+    public string ItemDescription { get; set; }
+    public string ItemNumber { get; set; }
+    public string ReceiptLocation { get; set; }
+    public string SalesOrderNumber { get; set; }
+    public Guid? TemporaryGUID { get; set; }
+    public string WorkOrderNumber { get; set; }
+}
+
+public class WorkOrderItemVM : WorkOrderItem, Talrenia.Accounting.ViewModels.WorkOrderHeader.IWorkOrderItemViewModel<int>
+{
+    public decimal IssueQuantity { get; set; }
+    public string Item { get; set; }
+    public string ItemDescription { get; set; }
+    public string ItemLocationCode { get; set; }
+    public string ItemNumber { get; set; }
+    public Guid? TemporaryGUID { get; set; }
+}

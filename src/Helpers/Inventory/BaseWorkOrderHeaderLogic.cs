@@ -330,10 +330,9 @@ namespace Talrenia.Accounting.Helpers.Inventory
                     foreach (var item in wOItems)
                     {
                         // A line whose item is not among the parent's BOM children gets 0 here,
-                        // which sets both its needed and issued quantities to 0. The cast applies
-                        // to the BOM Quantity that is picked.
+                        // which sets its needed quantity to 0; the issued quantity stays what was
+                        // issued. The cast applies to the BOM Quantity that is picked.
                         itemQuantity = (decimal)itemBOM.Where(i => i.ChildItemMasterID.Equals(item.ItemMasterID)).Select(a => a.Quantity).FirstOrDefault();
-                        item.QuantityIssued = quantity * itemQuantity;
                         item.QuantityNeeded = quantity* itemQuantity;
                     }
 
