@@ -41,7 +41,6 @@ namespace Talrenia.Accounting.Helpers
                 // and detail lines reference it.
                 db.SaveChanges();
                 List<IARDetail<TKey>> ARDetails = new List<IARDetail<TKey>>();
-                decimal quantity = 0;
                 int lineNumber = 1;
                 decimal costOfGoods = 0;
                 decimal subtotal = 0;
@@ -56,6 +55,7 @@ namespace Talrenia.Accounting.Helpers
                     IItemMaster<TKey> itemMaster = db.ItemMaster.FirstOrDefault(a => a.IDItemMaster.Equals(detail.ItemMasterID));
                     if (itemMaster != null)
                     {
+                        decimal quantity = 0;
                         IARDetail<TKey> arDetail = db.ARDetail.New();
                         Reflection.ReflectionCopy(soDetail, arDetail);
                         arDetail.SODetailID = soDetail.IDSODetail;
@@ -74,9 +74,8 @@ namespace Talrenia.Accounting.Helpers
                         {
                             quantity = Math.Abs(detail.Quantity) * -1;
                         }
-                        // quantity carries over from the previous line when the type is neither
-                        // Sale, Freight nor Return. Such a line adds the last quantity again, or
-                        // zero if it is the first line.
+                        // A line whose type is neither Sale, Freight nor Return keeps a quantity
+                        // of zero and adds no cost.
                         costOfGoods += itemMaster.AverageCost * quantity;
                         lineNumber = lineNumber + 1;
                     }

@@ -22,7 +22,7 @@ namespace Talrenia.Accounting.Helpers
         {
             var cashReceiptHeader = db.CashReceiptHeader
                 .Where(a => a.IDCashReceiptHeader.Equals(CashReceiptHeaderID))
-                .First();
+                .FirstOrDefault();
             if (cashReceiptHeader is null)
             {
                 return "Cash receipt was not found.";

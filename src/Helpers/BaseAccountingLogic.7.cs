@@ -46,12 +46,13 @@ namespace Talrenia.Accounting.Helpers
             if (deliveredOrders.Count > 0)
             {
                 // On partially delivered orders, "SR" transactions add back to the committed
-                // quantity and "SO" transactions subtract from it. If the Partial list is empty,
-                // Contains matches nothing and the result stays as computed above.
+                // quantity and "SO" transactions, stored negative, subtract from it when added.
+                // If the Partial list is empty, Contains matches nothing and the result stays as
+                // computed above.
                 var salesOrders = deliveredOrders.Where(t => t.ItemTransactionTypeSys == "SR").Sum(p => p.Quantity);
                 var returnOrders = deliveredOrders.Where(t => t.ItemTransactionTypeSys == "SO").Sum(p => p.Quantity);
                 result += salesOrders;
-                result -= returnOrders;                
+                result += returnOrders;                
             }
 
             return result;

@@ -182,14 +182,15 @@ namespace Talrenia.Accounting.Helpers
                         // An unset account ID falls back to the default TKey value instead of
                         // stopping the posting.
                         GLItem1.GLDetail.GLAccountID = config.InventoryGLAccountID.GetValueOrDefault();
-                        // ARCog itself is credited to inventory and debited to clearing, keeping
-                        // the two sides equal whatever its sign.
-                        GLItem1.Credit = ARCog;
+                        // A net sale (negative ARCog) credits inventory and debits clearing; a
+                        // net return debits inventory and credits clearing, both at the positive
+                        // amount.
+                        if (ARCog < 0) GLItem1.Credit = -ARCog; else GLItem1.Debit = ARCog;
                         GLList.Add(GLItem1);
 
                         var GLItem2 = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
                         GLItem2.GLDetail.GLAccountID = config.InventoryClearingGLAccountID.GetValueOrDefault();
-                        GLItem2.Debit = ARCog;
+                        if (ARCog < 0) GLItem2.Debit = -ARCog; else GLItem2.Credit = ARCog;
                         GLList.Add(GLItem2);
 
                         var comment = $"Sales Order Shipment {soheader.IDSOHeader.ToString()}";

@@ -152,3 +152,57 @@ public class WorkOrderItemVM : WorkOrderItem, Talrenia.Accounting.ViewModels.Wor
     public string ItemNumber { get; set; }
     public Guid? TemporaryGUID { get; set; }
 }
+
+public class ARHeaderVM : ARHeader, Talrenia.Accounting.ViewModels.ARHeader.IARHeaderViewModel<int>
+{
+    public string ARHeaderNumberString { get; set; }
+    public string ARHeaderType { get; set; }
+    public string ARHeaderStatus { get; set; }
+    public decimal SubtotalAmount { get; set; }
+    public string BillTo { get; set; }
+    public string BillToName { get; set; }
+    public string ShipTo { get; set; }
+    public string ShipToName { get; set; }
+    public string CompanyNumber { get; set; }
+    public bool ApplyTo { get; set; }
+    public decimal OpenAmount { get; set; }
+    public int CashReceiptDetailID { get; set; }
+    public string EmailAddress { get; set; }
+}
+
+public class ARDetailVM : ARDetail, Talrenia.Accounting.ViewModels.ARHeader.IARDetailViewModel<int>
+{
+    public string Item { get; set; }
+    public string UnitOfMeasure { get; set; }
+    public decimal? Shipped { get; set; }
+    public decimal ExtendedPrice { get; set; }
+    public bool CanEdit { get; set; }
+}
+
+public class CashReceiptHeaderVM : CashReceiptHeader, ICashReceiptHeaderViewModel<int>
+{
+    public int AccountNumber { get; set; }
+    public string BankStatus { get; set; }
+    public string BillTo { get; set; }
+    public string BillToAddress1 { get; set; }
+    public string BillToAddress2 { get; set; }
+    public string BillToCity { get; set; }
+    public string BillToName { get; set; }
+    public string BillToState { get; set; }
+    public string BillToZipCode { get; set; }
+    public string CompanyName { get; set; }
+    public decimal? Credit { get; set; }
+    public decimal? Debit { get; set; }
+    public string Description { get; set; }
+    public int? GLAccountNumber { get; set; }
+    public int GLHeaderID { get; set; }
+    public DateTime? PostDate { get; set; }
+    public decimal Remaining { get; set; }
+    public decimal TotalApplied { get; set; }
+}
+
+public class Logger : Talrenia.Common.Helpers.ILogger
+{
+    public List<Exception> Errors { get; } = new();
+    public void LogError(Exception exception) => Errors.Add(exception);
+}
