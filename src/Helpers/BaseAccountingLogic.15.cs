@@ -26,17 +26,16 @@ namespace Talrenia.Accounting.Helpers
 
             string ErrorMessage = "Posted";
             decimal totalpurchasecost = 0, totalreturncost = 0;
-            // These two IDs are declared outside the loop and never reset, so a non-stocking or
-            // non-lot line after a stocking one carries the previous line's location and lot IDs
-            // into its transaction.
-            TKey? ItemLocationID = null;
-            TKey? ItemLotSerialID = null;
 
             if (poheader != null)
             {
                 //process all the details first
                 foreach (var detail in ReceiptDetail)
                 {
+                    // Each line starts with no location or lot, so a non-stocking or non-lot line
+                    // records none in its transaction.
+                    TKey? ItemLocationID = null;
+                    TKey? ItemLotSerialID = null;
                     // Every early return below leaves behind the lines already saved by
                     // SaveChangesAsync, so validation happens line by line, not before any stock
                     // moves.

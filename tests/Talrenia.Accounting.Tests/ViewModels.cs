@@ -206,3 +206,79 @@ public class Logger : Talrenia.Common.Helpers.ILogger
     public List<Exception> Errors { get; } = new();
     public void LogError(Exception exception) => Errors.Add(exception);
 }
+
+public class POReceiptVM : PODetail, Talrenia.Accounting.ViewModels.POHeader.IPOReceiptViewModel<int>
+{
+    public string LocationCode { get; set; }
+    public string Store { get; set; }
+    public string Bin { get; set; }
+    public string LotNumber { get; set; }
+    public string SerialNumber { get; set; }
+    public string LotSerialTypeSys { get; set; }
+    public string Item { get; set; }
+    public string UnitOfMeasure { get; set; }
+    public decimal ExtendedCost { get; set; }
+    public decimal ReceivedQuantity { get; set; }
+    public decimal PreviousQuantity { get; set; }
+    public string ReceiveButton { get; set; }
+    public decimal OpenQuantity { get; set; }
+    public int OrderLineNumber { get; set; }
+    public int ItemLocationID { get; set; }
+    public bool isSerial { get; set; }
+    public bool isLot { get; set; }
+    public bool? isReceived { get; set; }
+    public bool isStocking { get; set; }
+}
+
+public class APHeaderVM : APHeader, Talrenia.Accounting.ViewModels.APHeader.IAPHeaderViewModel<int>
+{
+    public bool Accepted { get; set; }
+    public string ApprovedAmount { get; set; }
+    public string CompanyNumber { get; set; }
+    public bool Pay { get; set; }
+    public string PayToAddress1 { get; set; }
+    public string PayToAddress2 { get; set; }
+    public string PayToCity { get; set; }
+    public string PayToCompanyName { get; set; }
+    public string PayToCompanyNumber { get; set; }
+    public string PayToCountry { get; set; }
+    public string PayToName { get; set; }
+    public string PayToState { get; set; }
+    public string PayToZipCode { get; set; }
+    public decimal SubtotalAmount { get; set; }
+    public string TypeDescription { get; set; }
+    public DateTime? VoidDate { get; set; }
+}
+
+public class CashPaymentHeaderVM : CashPaymentHeader, Talrenia.Accounting.ViewModels.CashPaymentHeader.ICashPaymentHeaderViewModel<int>
+{
+    public decimal ApprovedAmount { get; set; }
+    public string CompanyName { get; set; }
+    public string CompanyNumber { get; set; }
+    public decimal CreditsApplied { get; set; }
+    public string Description { get; set; }
+    public string GLAccountNumber { get; set; }
+    public bool IsEdit { get; set; }
+    public bool IsValid { get; set; }
+    public string PayToAddress1 { get; set; }
+    public string PayToAddress2 { get; set; }
+    public string PayToCity { get; set; }
+    public string PayToState { get; set; }
+    public string PayToZipCode { get; set; }
+    public decimal Prepayment { get; set; }
+    public string StatusDescription { get; set; }
+    public DateTime? VoidDate { get; set; }
+}
+
+public class APApprovalVM : APApproval, Talrenia.Accounting.ViewModels.APApproval.IAPApprovalViewModel<int>
+{
+    public decimal Amount { get; set; }
+    public decimal APHeaderAppliedAmount { get; set; }
+    public string APHeaderTypeSys { get; set; }
+    public bool Approved { get; set; }
+    public int? CheckNumber { get; set; }
+    public string CompanyName { get; set; }
+    public decimal DiscountableAmount { get; set; }
+    public bool Pay { get; set; }
+    public int PaymentTermID { get; set; }
+}

@@ -263,13 +263,13 @@ namespace Talrenia.Accounting.Helpers.Purchases
                 decimal prepay = HeaderVM.Amount - gridAPApproval.Where(a => a.Pay == true).Sum(a => a.ApprovedAmount);
                 if (prepay > 0)
                 {
-                    // This detail is built but never added to the set, so the save calls that
-                    // follow do not store it.
+                    // The save that follows stores this detail with the others.
                     var PurchasePrepay = db.CashPaymentDetail.New();
                     PurchasePrepay.CashPaymentHeaderID = model.IDCashPaymentHeader;
                     PurchasePrepay.Amount = prepay;
                     PurchasePrepay.RecordID = default(TKey);
                     PurchasePrepay.CashPaymentDetailTypeSys = "Purchase Prepay";
+                    db.CashPaymentDetail.Add(PurchasePrepay);
                 }
             }
             // GL posting runs on its own and only reports a result string, so the header,
