@@ -27,7 +27,7 @@ public abstract class TestDatabase : IDisposable
         logic = new AccountingLogic(db);
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         db.Database.EnsureDeleted();
         db.Dispose();

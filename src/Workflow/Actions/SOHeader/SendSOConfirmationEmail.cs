@@ -128,7 +128,8 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
                 Attachments.Add(attachment);
                 var emailOptions = new TemplatedEmailRazorOptions<TKey>(config, "Sales Order Email");
                 emailOptions.ViewBag = viewbag;
-                emailOptions.EmailAddress.Add(info.EmailAddress);
+                emailOptions.Attachments = Attachments;
+                emailOptions.EmailAddress.AddRange(emails);
                 emailOptions.TableLinks.Add(new TableLink<TKey>("SOHeader", info.IDSOHeader));
                 var sendEmailResult = await EmailClient.TemplatedEmailRazor(emailOptions);
             }

@@ -48,9 +48,8 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
             var emails = await ((Talrenia.Company.Data.ICompanyDbContext<TKey>)db).Contact.Where(c => c.CompanyID.Equals(soheader.BillToCompanyID) && c.TitleCode == "Purchasing" && (c.EmailAddress ?? "").Trim() != "").Select(c => c.EmailAddress).ToListAsync();
 
 
-            // The purchasing contacts only gate the send: their addresses in emails are never used
-            // as recipients, so the message goes to the order's own EmailAddress below, and no
-            // contacts means no e-mail at all.
+            // The message goes to the purchasing contacts found here; no contacts means no e-mail
+            // at all.
             if (emails.Count > 0)
             {
                 IConfigurationSettings<TKey> emailConfigResult = await EmailClient.GetConfigurationSettings(null);
@@ -65,7 +64,7 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
                 {
                     ViewBag = ViewBagDictionary
                 };
-                modelEmail.EmailAddress.Add(emailview.EmailAddress);
+                modelEmail.EmailAddress.AddRange(emails);
                 // Links the sent e-mail to this order row in the SOHeader table.
                 modelEmail.TableLinks.Add(new TableLink<TKey>("SOHeader", emailview.IDSOHeader));
                 await EmailClient.TemplatedEmailRazor(modelEmail);
