@@ -1,4 +1,3 @@
-using NPOI.XSSF.UserModel;
 using Talrenia.Accounting.Helpers.GL;
 using Talrenia.CodeMaintenance;
 using Talrenia.Accounting.ViewModels;
@@ -106,33 +105,7 @@ public class GLSubCategoryTests : TestDatabase
 
 public class GLAccountImportTests : TestDatabase
 {
-    private static MemoryStream Workbook(string[] header, params object[][] rows)
-    {
-        var workbook = new XSSFWorkbook();
-        var sheet = workbook.CreateSheet("Accounts");
-        var all = new[] { header.Cast<object>().ToArray() }.Concat(rows).ToList();
-        for (int r = 0; r < all.Count; r++)
-        {
-            var row = sheet.CreateRow(r);
-            for (int c = 0; c < all[r].Length; c++)
-            {
-                var cell = row.CreateCell(c);
-                switch (all[r][c])
-                {
-                    case null: break;
-                    case string s: cell.SetCellValue(s); break;
-                    case bool b: cell.SetCellValue(b); break;
-                    default: cell.SetCellValue(Convert.ToDouble(all[r][c])); break;
-                }
-            }
-        }
-        var stream = new MemoryStream();
-        workbook.Write(stream, true);
-        stream.Position = 0;
-        return stream;
-    }
-
-    private static readonly string[] Header = { "AccountNumber", "Segment1", "Segment2", "Description", "GLCategorySys", "GLSubcategoryCode", "Active", "BudgetAmount" };
+    private static readonly object[] Header = { "AccountNumber", "Segment1", "Segment2", "Description", "GLCategorySys", "GLSubcategoryCode", "Active", "BudgetAmount" };
 
     [Fact]
     public void Import_creates_the_good_rows_and_reports_the_others_by_line()
@@ -160,7 +133,7 @@ public class GLAccountImportTests : TestDatabase
     [Fact]
     public void Import_with_a_wrong_header_or_an_unreadable_file_imports_nothing()
     {
-        var header = (string[])Header.Clone();
+        var header = (object[])Header.Clone();
         header[3] = "Name";
         var result = new GLAccountImportLogic(db).Run(Workbook(header, new object[] { 1000, null, null, "Cash", "Assets", "CASH", true, 0 }));
         Assert.Equal(new[] { "Format" }, result.Keys);

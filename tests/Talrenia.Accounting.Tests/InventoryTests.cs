@@ -1,4 +1,3 @@
-using NPOI.XSSF.UserModel;
 using Talrenia.Accounting.Helpers.Inventory;
 using Talrenia.Accounting.ViewModels.ItemMaster;
 using Talrenia.Common.Validation;
@@ -376,30 +375,6 @@ public class MassAdjustmentAndImportTests : InventoryTestBase
         var stored = Stored<ItemMaster>(i => true);
         Assert.Equal((12.50m, 3m, 4m), (stored.StandardPrice, stored.AverageCost, stored.SafetyStock));
         Assert.Equal(new[] { (1300, "Debit", 10m), (5200, "Credit", 10m) }, PostedLines("ItemMaster", item.IDItemMaster));
-    }
-
-    private static MemoryStream Workbook(params object[][] rows)
-    {
-        var workbook = new XSSFWorkbook();
-        var sheet = workbook.CreateSheet("Items");
-        for (int r = 0; r < rows.Length; r++)
-        {
-            var row = sheet.CreateRow(r);
-            for (int c = 0; c < rows[r].Length; c++)
-            {
-                switch (rows[r][c])
-                {
-                    case null: break;
-                    case string s: row.CreateCell(c).SetCellValue(s); break;
-                    case bool b: row.CreateCell(c).SetCellValue(b); break;
-                    default: row.CreateCell(c).SetCellValue(Convert.ToDouble(rows[r][c])); break;
-                }
-            }
-        }
-        var stream = new MemoryStream();
-        workbook.Write(stream, true);
-        stream.Position = 0;
-        return stream;
     }
 
     private static readonly object[] Header = typeof(BaseInventoryImportLogic<int>.InventoryColumnFormat).GetProperties().Select(p => (object)p.Name).ToArray();

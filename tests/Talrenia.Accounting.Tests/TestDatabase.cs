@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using NPOI.XSSF.UserModel;
 using Talrenia.Accounting.Data;
 using Talrenia.Accounting.Helpers;
 
@@ -83,4 +84,29 @@ public abstract class TestDatabase : IDisposable
 
     protected static decimal Side(IEnumerable<(int Account, string Type, decimal Amount)> lines, string type)
         => lines.Where(l => l.Type == type).Sum(l => l.Amount);
+
+    /// <summary>An .xlsx workbook whose first sheet holds the given rows (null leaves a cell empty).</summary>
+    protected static MemoryStream Workbook(params object[][] rows)
+    {
+        var workbook = new XSSFWorkbook();
+        var sheet = workbook.CreateSheet("Import");
+        for (int r = 0; r < rows.Length; r++)
+        {
+            var row = sheet.CreateRow(r);
+            for (int c = 0; c < rows[r].Length; c++)
+            {
+                switch (rows[r][c])
+                {
+                    case null: break;
+                    case string s: row.CreateCell(c).SetCellValue(s); break;
+                    case bool b: row.CreateCell(c).SetCellValue(b); break;
+                    default: row.CreateCell(c).SetCellValue(Convert.ToDouble(rows[r][c])); break;
+                }
+            }
+        }
+        var stream = new MemoryStream();
+        workbook.Write(stream, true);
+        stream.Position = 0;
+        return stream;
+    }
 }
