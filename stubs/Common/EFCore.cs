@@ -53,5 +53,4 @@ public class GenericDbSet<T> : IQueryable<T> where T : class
     public T Find(params object[] keyValues) => (T)context.Find(entityType, keyValues);
     public async ValueTask<T> FindAsync(params object[] keyValues) => (T)await context.FindAsync(entityType, keyValues);
     public IEntityType GetEntityType() => context.Model.FindEntityType(entityType);
-    public Task<List<T>> ToListAsync(CancellationToken cancellationToken = default) => query.ToListAsync(cancellationToken);
 }
