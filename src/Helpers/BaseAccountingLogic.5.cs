@@ -64,11 +64,11 @@ namespace Talrenia.Accounting.Helpers
 
             if (items.Count > 0)
             {
-                // Transactions of type PR add to the open quantity and PO transactions subtract
-                // from it. This is the reverse of the Purchase/Return netting above.
+                // PO transactions (receipts, positive) and PR transactions (return shipments,
+                // stored negative) are both subtracted, so each moves its line toward zero.
                 decimal r = items.Where(t => t.ItemTransactionTypeSys == "PR").Sum(p => p.Quantity);
                 decimal etr = items.Where(t => t.ItemTransactionTypeSys == "PO").Sum(p => p.Quantity);
-                val = val + r - etr;
+                val = val - r - etr;
             }
 
             return val;

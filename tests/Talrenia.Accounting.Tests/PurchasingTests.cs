@@ -57,6 +57,11 @@ public class PurchaseOrderTests : PurchasingTestBase
         Assert.Equal("Complete", read.Set<POHeader>().Single().POHeaderStatusSys);
         Assert.Equal(new[] { ("PO", 4m), ("PO", 6m) }, read.Set<ItemTransaction>().OrderBy(t => t.IDItemTransaction).AsEnumerable().Select(t => (t.ItemTransactionTypeSys, t.Quantity)));
         Assert.Equal((0m, 0m), (logic.GetOpenPurchaseOrders(supplier.IDCompany), logic.GetItemOnPurchaseOrders(widget.IDItemMaster)));
+
+        var back = Save(new POHeader { POHeaderTypeSys = "Purchase Return", POHeaderStatusSys = "Accepted", POToCompanyID = supplier.IDCompany, OrderDate = DateTime.Today });
+        var returnLine = Save(new PODetail { POHeaderID = back.IDPOHeader, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Return", Quantity = 3, Cost = 5m, LineNumber = 1 });
+        Assert.Equal("Posted", await logic.POHeaderReceiptPosting(back.IDPOHeader, false, new List<POReceiptVM> { new() { IDPODetail = returnLine.IDPODetail, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Return", Quantity = 3, Cost = 5m, LineNumber = 1, ReceivedQuantity = 1, LocationCode = "MAIN", Store = "S1", Bin = "B1" } }));
+        Assert.Equal(-2m, logic.GetItemOnPurchaseOrders(widget.IDItemMaster));
     }
 
     [Fact]
