@@ -153,7 +153,7 @@ public class AccountingDbContext : DbContext, IAccountingDbContext<int>
 		Seed<SysARHeaderType>(modelBuilder, "Invoice", "Credit Memo", "Finance Charge", "Sales Return");
 		Seed<SysARHeaderStatus>(modelBuilder, "Pending", "Accepted", "Complete", "Void");
 		Seed<SysCashPaymentHeaderType>(modelBuilder, "Check", "Direct Deposit", "Apply Credits");
-		Seed<SysGLCategory>(modelBuilder, "Assets", "Expenses");
+		Seed<SysGLCategory>(modelBuilder, "Assets", "Liabilities", "Equity", "Revenue", "Expenses");
 		Seed<SysGLDetailType>(modelBuilder, "Debit", "Credit");
 		Seed<SysGLHeaderStatus>(modelBuilder, "Pending", "Posted");
 		Seed<SysItemTransactionType>(modelBuilder, "II", "IR", "CI", "CR", "WI", "WR", "SO", "SR", "PO", "PR");

@@ -111,23 +111,26 @@ public class GLAccountImportTests : TestDatabase
     public void Import_creates_the_good_rows_and_reports_the_others_by_line()
     {
         Save(new CodeGLSubcategory { Code = "CASH", Description = "Cash", GLCategorySys = "Assets", Active = true, Sequence = 1 });
+        Save(new CodeGLSubcategory { Code = "LTD", Description = "Long-term debt", GLCategorySys = "Liabilities", Active = true, Sequence = 2 });
         var file = Workbook(Header,
             new object[] { 1000, null, null, "Cash", "Assets", "CASH", true, 100 },
             new object[] { 1010, "01", null, "Petty cash", "assets", " ca sh ", false, 0 },
             new object[] { 1020, null, null, "Bad", "Assets", "NOPE", true, 0 },
-            new object[] { 1000, null, null, "Cash again", "Assets", "CASH", true, 0 });
+            new object[] { 1000, null, null, "Cash again", "Assets", "CASH", true, 0 },
+            new object[] { 2600, null, null, "Bonds payable", "Liabilities", "LTD", true, 0 });
 
         var result = new GLAccountImportLogic(db).Run(file);
 
-        Assert.Equal("Records Attempted: 4\nRecords Imported: 2\nRecords Rejected: 2", result["Success"]);
+        Assert.Equal("Records Attempted: 5\nRecords Imported: 3\nRecords Rejected: 2", result["Success"]);
         Assert.Contains("Enter a valid Subcategory Code.", result["Error-Line4"]);
         Assert.Equal("Account already exists", result["Error-Line5"]);
         Assert.Equal(3, result.Count);
         using var read = Reread();
         var accounts = read.Set<GLAccount>().OrderBy(a => a.AccountNumber).ToList();
-        Assert.Equal(new[] { 1000, 1010 }, accounts.Select(a => a.AccountNumber));
+        Assert.Equal(new[] { 1000, 1010, 2600 }, accounts.Select(a => a.AccountNumber));
         Assert.Equal(("Petty cash", "01", "Assets", "CASH", false), (accounts[1].Description, accounts[1].Segment1, accounts[1].GLCategorySys, accounts[1].GLSubcategoryCode, accounts[1].Active));
         Assert.Equal(100m, accounts[0].BudgetAmount);
+        Assert.Equal("Liabilities", accounts[2].GLCategorySys);
     }
 
     [Fact]
