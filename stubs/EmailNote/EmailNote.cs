@@ -79,7 +79,7 @@ public class PickupFolderEmailClient<TKey> : IEmailClient<TKey> where TKey : str
 
     /// <summary>
     /// Renders "TemplateFolder/TemplateName.cshtml"; its first line, "Subject: ...", is the
-    /// subject and the rest the body. Returns the path of the .eml file written.
+    /// subject and the rest the HTML body. Returns the path of the .eml file written.
     /// </summary>
     public async Task<string> TemplatedEmailRazor(TemplatedEmailRazorOptions<TKey> options)
     {
@@ -102,7 +102,7 @@ public class PickupFolderEmailClient<TKey> : IEmailClient<TKey> where TKey : str
         message.Subject = lines[0].StartsWith("Subject:") ? lines[0].Substring(8).Trim() : options.TemplateName;
         foreach (var link in options.TableLinks) message.Headers.Add("X-Table-Link", $"{link.TableName}:{link.RecordID}");
 
-        var body = new BodyBuilder { TextBody = lines[0].StartsWith("Subject:") && lines.Length > 1 ? lines[1].Trim() : rendered.Trim() };
+        var body = new BodyBuilder { HtmlBody = lines[0].StartsWith("Subject:") && lines.Length > 1 ? lines[1].Trim() : rendered.Trim() };
         foreach (var attachment in options.Attachments ?? new List<EmailAttachment>())
             body.Attachments.Add(attachment.FileName, attachment.Data ?? Array.Empty<byte>());
         message.Body = body.ToMessageBody();

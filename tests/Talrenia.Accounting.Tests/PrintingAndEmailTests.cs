@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.FileProviders;
@@ -46,7 +47,7 @@ public class PrintingAndEmailTests : TestDatabase
             PickupFolder = pickup,
             TemplateFolder = Path.Combine(AppContext.BaseDirectory, "EmailTemplates")
         });
-        customer = Save(new Company { CompanyNumber = "C-1", CompanyName = "Acme" });
+        customer = Save(new Company { CompanyNumber = "C-1", CompanyName = "Kerr & Daughters" });
     }
 
     public override void Dispose()
@@ -58,10 +59,13 @@ public class PrintingAndEmailTests : TestDatabase
     private List<MimeMessage> Sent()
         => Directory.Exists(pickup) ? Directory.GetFiles(pickup, "*.eml").OrderBy(f => f).Select(f => MimeMessage.Load(f)).ToList() : new();
 
+    // The HTML body as a mail reader shows it, entities decoded.
+    private static string Read(MimeMessage message) => WebUtility.HtmlDecode(message.HtmlBody);
+
     private static string Text(byte[] pdf) => Encoding.ASCII.GetString(pdf);
 
     private SOHeader Order(int? salesRep = null)
-        => Save(new SOHeader { SOHeaderTypeSys = "Sales Order", SOHeaderStatusSys = "Accepted", BillToCompanyID = customer.IDCompany, BillToCompanyName = "Acme", CustomerPONumber = "PO-9", SalesRepID = salesRep, TotalAmount = 120m, ShipToCity = "York", ShippingMethodCode = "UPS" });
+        => Save(new SOHeader { SOHeaderTypeSys = "Sales Order", SOHeaderStatusSys = "Accepted", BillToCompanyID = customer.IDCompany, BillToCompanyName = "Kerr & Daughters", CustomerPONumber = "PO-9", SalesRepID = salesRep, TotalAmount = 120m, ShipToCity = "York", ShippingMethodCode = "UPS" });
 
     private void Contact(string title, string address) => Save(new Contact { CompanyID = customer.IDCompany, TitleCode = title, EmailAddress = address, FirstName = "N", LastName = title, Active = true });
 
@@ -86,7 +90,7 @@ public class PrintingAndEmailTests : TestDatabase
     public async Task Sales_invoice_email_goes_to_the_invoice_address_with_the_PDF()
     {
         var invoices = new ARHeaderLogic(db, logic, logger);
-        var invoice = Save(new ARHeader { ARHeaderTypeSys = "Invoice", ARHeaderStatusSys = "Accepted", BillToCompanyID = customer.IDCompany, BillToCompanyName = "Acme", TotalAmount = 99.50m, InvoiceDate = new DateTime(2026, 3, 1) });
+        var invoice = Save(new ARHeader { ARHeaderTypeSys = "Invoice", ARHeaderStatusSys = "Accepted", BillToCompanyID = customer.IDCompany, BillToCompanyName = "Kerr & Daughters", TotalAmount = 99.50m, InvoiceDate = new DateTime(2026, 3, 1) });
         Save(new Contact { CompanyID = customer.IDCompany, FirstName = "Kim", LastName = "Roe", EmailAddress = "kim@acme.test" });
         var vm = await invoices.GetARHeader<ARHeaderVM>(invoice.IDARHeader);
         vm.EmailAddress = "kim@acme.test";
@@ -96,8 +100,8 @@ public class PrintingAndEmailTests : TestDatabase
         var message = Sent().Single();
         Assert.Equal("kim@acme.test", message.To.Mailboxes.Single().Address);
         Assert.Equal($"Sales Invoice {invoice.IDARHeader}", message.Subject);
-        Assert.Contains("Dear Kim Roe,", message.TextBody);
-        Assert.Contains("for Acme", message.TextBody);
+        Assert.Contains("Dear Kim Roe,", Read(message));
+        Assert.Contains("for Kerr & Daughters,", Read(message));
         var attachment = (MimePart)message.Attachments.Single();
         Assert.Equal($"Sales Invoice {invoice.IDARHeader}.pdf", attachment.FileName);
         Assert.Equal($"ARHeader:{invoice.IDARHeader}", message.Headers["X-Table-Link"]);
@@ -124,11 +128,12 @@ public class PrintingAndEmailTests : TestDatabase
         Assert.Equal(2, sent.Count);
         var toRep = sent.Single(m => m.Subject == $"Sales Order {order.IDSOHeader} Confirmation");
         Assert.Equal(new[] { "ada@talrenia.test" }, toRep.To.Mailboxes.Select(m => m.Address));
-        Assert.Contains("Dear Ada Moss,", toRep.TextBody);
+        Assert.Contains("Dear Ada Moss,", Read(toRep));
+        Assert.Contains("for Kerr & Daughters has been confirmed", Read(toRep));
         var toBuyers = sent.Single(m => m.Subject == $"Sales Order {order.IDSOHeader}");
         Assert.Equal(new[] { "buyer1@acme.test", "buyer2@acme.test" }, toBuyers.To.Mailboxes.Select(m => m.Address).OrderBy(a => a));
         Assert.Equal($"Sales Order {order.IDSOHeader}.pdf", ((MimePart)toBuyers.Attachments.Single()).FileName);
-        Assert.Contains("PO-9", toBuyers.TextBody);
+        Assert.Contains("PO-9", Read(toBuyers));
     }
 
     [Fact]
@@ -146,7 +151,7 @@ public class PrintingAndEmailTests : TestDatabase
         var message = Sent().Single();
         Assert.Equal(new[] { "buyer1@acme.test" }, message.To.Mailboxes.Select(m => m.Address));
         Assert.Equal($"Sales Order {order.IDSOHeader} Shipped", message.Subject);
-        Assert.Contains("has shipped to York by UPS", message.TextBody);
+        Assert.Contains("for Kerr & Daughters, your purchase order PO-9, has shipped to York by UPS", Read(message));
         Assert.Equal($"SOHeader:{order.IDSOHeader}", message.Headers["X-Table-Link"]);
     }
 }
