@@ -103,7 +103,8 @@ public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEq
                     detail.GLAccountName = account.AccountName;
                 }
                 var details = detailList.Select(v => v.MapToViewModel());
-                this.DetailService.SaveModelList(details, this.HttpUser, existsTable: true);
+                // The lines of a new header are new rows too, so they are inserted.
+                this.DetailService.SaveModelList(details, this.HttpUser, existsTable: !isNew);
 
                 this.Service.ChangeStatus(glheader, user: this.HttpUser);
 
@@ -214,9 +215,9 @@ public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEq
         header.FreightTaxable = details.Where(a => a.ARDetailTypeSys == "Freight").Select(s => s.TaxExempt == false).FirstOrDefault();
 
         var taxFreight = header.FreightTaxable ? freight : 0;
-        // TotalTax is used here as a percentage of freight. For example, freight 50 with TotalTax
-        // 10 gives 5. When TotalTax is 0 or less, the result is 0.
-        header.TaxFreight = header.TotalTax > 0 ? (taxFreight * header.TotalTax) / 100 : 0;
+        // Taxable freight takes the same tax percentages as the lines. For example, freight 50
+        // at 8% and 2% gives 5.
+        header.TaxFreight = (taxFreight * (header.Tax1Percentage + header.Tax2Percentage + header.Tax3Percentage)) / 100;
 
         // GrandTotal adds taxable freight, not TaxFreight, and leaves out non-taxable freight.
         header.GrandTotal = header.SubTotal + header.Tax1Total + header.Tax2Total + header.Tax3Total + taxFreight;
@@ -254,12 +255,14 @@ public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEq
 
                 this.Service.SaveModel(AARHeader, user: this.HttpUser, isNew: isNew);
 
-                var details = sodetails.Select(v => v.MapToViewModel());
+                // Mapped once, so the keys that the saves assign stay on these objects for the
+                // SO links below.
+                var details = sodetails.Select(v => v.MapToViewModel()).ToList();
 
                 AARHeader.ARDetails = details.ToList();
 
-                // New lines are saved before the totals are computed so they appear in ARDetails.
-                // Existing lines are saved only after that, so edits to them are not yet counted.
+                // New lines and edits to existing lines are both saved before the totals are
+                // computed, so the totals count them.
                 var newDetails = details.Where(e => e.IDARDetail.Equals(default)).ToList();
 
                 if (newDetails.Any())
@@ -267,21 +270,21 @@ public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEq
                     DetailService.SaveModelList(newDetails, this.HttpUser);
                 }
 
-                this.UpdateHeaderARTotal(AARHeader.IDARHeader);
-
                 var update = details.Where(e => !e.IDARDetail.Equals(default)).ToList();
                 if (update.Any())
                 {
                     DetailService.SaveModelList(update, this.HttpUser, existsTable: true);
                 }
 
+                this.UpdateHeaderARTotal(AARHeader.IDARHeader);
+
                 // After the save, any stored lines not in this batch are deactivated logically,
                 // meaning flagged rather than deleted.
                 this.DetailService.DeactivateLogically<TKey>(d => d.ARHeaderID, AARHeader.IDARHeader, this.HttpUser);
                 if (isNew)
                 {
-                    // A new header's totals are computed again after the existing-line updates and
-                    // the deactivation, so that everything is included.
+                    // A new header's totals are computed again after the deactivation, so that
+                    // everything is included.
                     this.UpdateHeaderARTotal(AARHeader.IDARHeader);
                     this.Service.ReloadModel(AARHeader);
                 }
@@ -420,10 +423,12 @@ public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEq
                     .FirstOrDefaultAsync(p => p.IDPaymentTerm.Equals(AAPHeader.IDPaymentTerm));
 
 
-                // AccountingDate is moved forward by the term's discount days before the year-lock
-                // check, so the lock applies to the shifted date. A missing term throws a
-                // NullReferenceException, which is caught below.
-                AAPHeader.AccountingDate = this.AddDays(AAPHeader.AccountingDate, paymentTerm.DiscountDays);
+                // A new payment's AccountingDate is moved forward by the term's discount days
+                // before the year-lock check, so the lock applies to the shifted date; a saved one
+                // already carries the shift. A missing term throws a NullReferenceException, which
+                // is caught below.
+                if (AAPHeader.IDCashPaymentHeader.Equals(default))
+                    AAPHeader.AccountingDate = this.AddDays(AAPHeader.AccountingDate, paymentTerm.DiscountDays);
 
                 var details = sodetails.Select(v => v.MapToViewModel());
 
@@ -595,17 +600,20 @@ public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEq
                 ValidateSufficientQuantities(sodetails, AAPHeader.HeaderTypeSys);
                 // The header is saved before the date shift and the lock check. A locked year
                 // exits without Complete, and the scope then rolls that save back.
+                var isNew = AAPHeader.IDAPHeader.Equals(default);
                 this.Service.SaveModel(AAPHeader,
                     user: this.HttpUser,
-                    isNew: AAPHeader.IDAPHeader.Equals(default)
+                    isNew: isNew
                 );
 
                 var paymentTerm = this.DbContext.PaymentTerm.Where(p => p.IDPaymentTerm.Equals(AAPHeader.IDTerm)).FirstOrDefault();
 
 
                 // The date shift happens after SaveModel, so the stored APDate does not include
-                // the discount days unless a later save writes it.
-                AAPHeader.APDate = this.AddDays(AAPHeader.APDate, paymentTerm.DiscountDays);
+                // the discount days unless a later save writes it. Only a new header is shifted,
+                // so saving it again does not add the days once more.
+                if (isNew)
+                    AAPHeader.APDate = this.AddDays(AAPHeader.APDate, paymentTerm.DiscountDays);
 
                 var details = sodetails.Select(v => v.MapToViewModel());
 
@@ -623,13 +631,14 @@ public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEq
                     DetailService.SaveModelList(newDetails, this.HttpUser);
                 }
 
-                this.UpdateHeaderAPTotal(AAPHeader.IDAPHeader);
-
                 var update = details.Where(e => !e.IDAPDetail.Equals(default)).ToList();
                 if (update.Any())
                 {
                     DetailService.SaveModelList(update, this.HttpUser, existsTable: true);
                 }
+
+                // Computed after both saves, so edits to existing lines are counted.
+                this.UpdateHeaderAPTotal(AAPHeader.IDAPHeader);
 
                 this.DetailService.DeactivateLogically<TKey>(d => d.APHeaderID, AAPHeader.IDAPHeader, this.HttpUser);
                 this.Service.ChangeStatus(AAPHeader, user: this.HttpUser, moduleTransactionSys: moduleTransaction);

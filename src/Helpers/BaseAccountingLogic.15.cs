@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Transactions;
 using Microsoft.EntityFrameworkCore;
 using Talrenia.Accounting.ViewModels.GLHeader;
 using Talrenia.Accounting.ViewModels.POHeader;
@@ -26,6 +27,9 @@ namespace Talrenia.Accounting.Helpers
 
             string ErrorMessage = "Posted";
             decimal totalpurchasecost = 0, totalreturncost = 0;
+            // Every save below joins this transaction, so an early return for a failing line
+            // rolls back the lines already processed; only the end of a full receipt commits.
+            using var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled);
 
             if (poheader != null)
             {
@@ -36,9 +40,8 @@ namespace Talrenia.Accounting.Helpers
                     // records none in its transaction.
                     TKey? ItemLocationID = null;
                     TKey? ItemLotSerialID = null;
-                    // Every early return below leaves behind the lines already saved by
-                    // SaveChangesAsync, so validation happens line by line, not before any stock
-                    // moves.
+                    // Validation happens line by line; an early return below leaves the scope
+                    // uncompleted, so no stock moves from earlier lines stay stored.
                     var orderdetail = await db.PODetail.FindAsync(detail.IDPODetail);
                     if (orderdetail != null)
                     {
@@ -70,7 +73,9 @@ namespace Talrenia.Accounting.Helpers
                                                                      && (ils.SerialNumber == detail.SerialNumber)
                                                                  select ils).AnyAsync();
 
-                                        if (isDuplicate)
+                                        // A return ships back a serial that was received, so
+                                        // only a purchase must bring a new one.
+                                        if (isDuplicate && detail.PODetailTypeSys != "Return")
                                         {
                                             // This message reports OrderLineNumber while the other
                                             // messages report LineNumber.
@@ -174,8 +179,9 @@ namespace Talrenia.Accounting.Helpers
                                     }
 
                                     // Serial items always get a new row, which the duplicate check
-                                    // above keeps unique; lot items get one only when no lot
-                                    // matched.
+                                    // above keeps unique among receipts (a return's row holds -1
+                                    // against the received one); lot items get one only when no
+                                    // lot matched.
                                     if ((item.LotSerialTypeSys == "SerialReceipt") || uselotserial)
                                     {
                                         var newlotserial = db.ItemLotSerial.New();
@@ -364,6 +370,7 @@ namespace Talrenia.Accounting.Helpers
                     }
                 }
                 g = null;
+                scope.Complete();
             }
             else
             {

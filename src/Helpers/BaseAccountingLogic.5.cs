@@ -30,8 +30,9 @@ namespace Talrenia.Accounting.Helpers
             // Open value of an order line is unreceived quantity times cost. For example, 10
             // ordered, 4 received, cost 2.50 gives (10 - 4) * 2.50 = 15.
             var qryOrder = qry.Where(s => s.POHeaderTypeSys == "Purchase Order").Sum(s => (s.QuantityOrdered - s.QuantityReceived) * s.Cost);
-            // Received quantity is added here, not subtracted, for returns. For example, 3
-            // returned plus 1 received at cost 5 gives 20, which is taken off the order total.
+            // Return shipments are stored negative, so adding them leaves the quantity still to
+            // ship. For example, 3 returned with 1 shipped at cost 5 gives (3 + -1) * 5 = 10,
+            // which is taken off the order total.
             var qryReturn = qry.Where(s => s.POHeaderTypeSys == "Purchase Return").Sum(s => (s.QuantityOrdered + s.QuantityReceived) * s.Cost);
             val = qryOrder - qryReturn;
             return val;
@@ -82,9 +83,9 @@ namespace Talrenia.Accounting.Helpers
             {
                 if (term.TermTypeSys == "Prox")
                 {
-                    // This throws if ClosingDay does not exist in the basis month, for example 31
-                    // in a 30-day month.
-                    _date = new DateTime(BasisDate.Year, BasisDate.Month, term.ClosingDay);
+                    // A ClosingDay past the end of the basis month falls on its last day, for
+                    // example 31 in April gives April 30.
+                    _date = new DateTime(BasisDate.Year, BasisDate.Month, Math.Min(term.ClosingDay, DateTime.DaysInMonth(BasisDate.Year, BasisDate.Month)));
                     // On or after the closing day the due date moves to the same day of the next
                     // month.
                     if (BasisDate.Day >= term.ClosingDay)

@@ -76,13 +76,13 @@ namespace Talrenia.Accounting.Helpers
                 s.SOHeaderTypeSys,
                 SOTotal = s.TotalAmount,
                 ARTotal = db.ARHeader.Where(a => a.SOHeaderID.Equals(s.IDSOHeader)
-                 && a.ARHeaderStatusSys == "Accepted")
+                 && (a.ARHeaderStatusSys == "Accepted" || a.ARHeaderStatusSys == "Complete"))
                  .Sum(i => (decimal?)i.TotalAmount) ?? 0
             })
             .ToList();
 
-            // Each order counts only its uninvoiced part. An order of 1000 with 400 in accepted
-            // invoices adds 600, and an order with no invoice adds its full total.
+            // Each order counts only its uninvoiced part. An order of 1000 with 400 in accepted or
+            // paid (Complete) invoices adds 600, and an order with no invoice adds its full total.
             var totalSales = salesOrders.Where(s => s.SOHeaderTypeSys == "Sales Order").Sum(s => s.SOTotal - s.ARTotal);
             var totalReturn = salesOrders.Where(s => s.SOHeaderTypeSys == "Sales Return").Sum(s => s.SOTotal - s.ARTotal);
 

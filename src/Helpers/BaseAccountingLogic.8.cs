@@ -98,9 +98,8 @@ namespace Talrenia.Accounting.Helpers
             if (!o.PostToGL)
                 return "Posted";
 
-            // This sum includes freight lines. The freight amount is taken again below, so freight
-            // appears both here and in its own line.
-            var DistributionTotal = ARDetailList.Sum(a => a.UnitCost * a.Quantity);
+            // Freight lines are left out here because their cost posts on its own line below.
+            var DistributionTotal = ARDetailList.Where(a => a.ARDetailTypeSys != "Freight").Sum(a => a.UnitCost * a.Quantity);
             var FreightDistributionTotal = ARDetailList.Where(a => a.ARDetailTypeSys == "Freight").Sum(a => a.UnitCost * a.Quantity);
             // Revenue excludes tax, because tax is booked to its own account; a total of 1100 with
             // 100 tax gives 1000 revenue.

@@ -224,15 +224,14 @@ namespace Talrenia.Accounting.Helpers
                 glHeader.RecordID = header.IDAPHeader;
 
                 db.GLHeader.Add(glHeader);
-                // Saved first so that IDGLHeader has its generated value before the detail lines
-                // use it.
-                db.SaveChanges();
 
                 foreach (var detail in grid)
                 {
                     var gldetail = db.GLDetail.New();
 
-                    gldetail.GLHeaderID = glHeader.IDGLHeader;
+                    // Linked through the navigation, so the header and its lines are saved
+                    // together, or none of them.
+                    gldetail.GLHeader = glHeader;
                     // A line with no positive debit is recorded as a credit of the Credit value,
                     // even when that is zero.
                     gldetail.GLDetailTypeSys = (detail.Debit > 0) ? "Debit" : "Credit";

@@ -103,6 +103,13 @@ public class GLPostingTests : TestDatabase
         Assert.Equal(10, all.Count);
         Assert.Equal(new[] { (1300, "Debit", 40m), (4000, "Debit", 100m), (2200, "Debit", 10m), (1200, "Credit", 110m), (5000, "Credit", 40m) }, all.Skip(5));
 
+        var freighted = Invoice("Invoice");
+        Save(new ARDetail { ARHeaderID = freighted.IDARHeader, ARDetailTypeSys = "Freight", Quantity = 1, DiscountedPrice = 8m, UnitCost = 5m });
+        Assert.Equal("Posted", logic.ARHeaderGLPost(freighted.IDARHeader, null, false));
+        lines = PostedLines("ARHeader", freighted.IDARHeader);
+        Assert.Equal(new[] { (1300, "Credit", 40m), (4100, "Credit", 5m), (5000, "Debit", 45m) }, lines.Where(l => l.Account is 1300 or 4100 or 5000));
+        Assert.Equal(Side(lines, "Debit"), Side(lines, "Credit"));
+
         defaults.PostToGL = false;
         db.SaveChanges();
         var other = Invoice("Invoice");
@@ -354,6 +361,19 @@ public class GLPeriodTests : TestDatabase
     }
 
     [Fact]
+    public async Task A_fiscal_year_from_July_to_June_is_copied_under_the_next_label()
+    {
+        await Add("2025", "01", new DateTime(2024, 7, 1), new DateTime(2024, 7, 31));
+        await Add("2025", "12", new DateTime(2025, 6, 1), new DateTime(2025, 6, 30));
+
+        Assert.Equal("OK", await periods.AddYear());
+
+        var next = Reread().Set<GLPeriod>().Where(p => p.FiscalYear == "2026").OrderBy(p => p.StartDate).ToList();
+        Assert.Equal(new DateTime?[] { new DateTime(2025, 7, 1), new DateTime(2026, 6, 1) }, next.Select(p => p.StartDate));
+        Assert.Equal(2, Reread().Set<GLPeriod>().Count(p => p.FiscalYear == "2025"));
+    }
+
+    [Fact]
     public async Task Overlapping_duplicate_or_inverted_periods_are_refused()
     {
         await Add("2025", "01", new DateTime(2025, 1, 1), new DateTime(2025, 1, 31));
@@ -361,6 +381,7 @@ public class GLPeriodTests : TestDatabase
 
         Assert.Null(await Add("2025", "03", new DateTime(2025, 1, 15), new DateTime(2025, 3, 15)));
         Assert.Null(await Add("2025", "03", new DateTime(2024, 12, 1), new DateTime(2025, 1, 10)));
+        Assert.Null(await Add("2025", "03", new DateTime(2024, 12, 15), new DateTime(2025, 3, 15)));
         Assert.Null(await Add("2025", "02", new DateTime(2025, 3, 1), new DateTime(2025, 3, 31)));
         Assert.Null(await Add("2025", "03", new DateTime(2025, 4, 30), new DateTime(2025, 4, 1)));
 

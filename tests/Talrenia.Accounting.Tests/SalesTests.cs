@@ -133,6 +133,8 @@ public class CustomerFigureTests : SalesTestBase
         var prox = Save(new PaymentTerm { Description = "10th Prox", TermTypeSys = "Prox", ClosingDay = 10 });
         Assert.Equal(new DateTime(2026, 3, 10), logic.GetPaymentTermDueDate(prox.IDPaymentTerm, new DateTime(2026, 3, 5)));
         Assert.Equal(new DateTime(2026, 4, 10), logic.GetPaymentTermDueDate(prox.IDPaymentTerm, new DateTime(2026, 3, 10)));
+        var endOfMonth = Save(new PaymentTerm { Description = "31st Prox", TermTypeSys = "Prox", ClosingDay = 31 });
+        Assert.Equal(new DateTime(2026, 4, 30), logic.GetPaymentTermDueDate(endOfMonth.IDPaymentTerm, new DateTime(2026, 4, 10)));
         Assert.Equal(new DateTime(2026, 4, 4), logic.GetPaymentTermDueDate(net30.IDPaymentTerm, new DateTime(2026, 3, 5)));
         Assert.Equal(new DateTime(2026, 3, 5), logic.GetPaymentTermDueDate(9999, new DateTime(2026, 3, 5)));
     }
@@ -161,6 +163,10 @@ public class CustomerFigureTests : SalesTestBase
         customer.CreditLimit = 1249;
         db.SaveChanges();
         Assert.True(await logic.HasGLCreditLimitExceededAsync(customer.IDCompany));
+
+        var partial = Order(status: "Partial", total: 500);
+        Save(new ARHeader { ARHeaderTypeSys = "Invoice", ARHeaderStatusSys = "Complete", BillToCompanyID = customer.IDCompany, SOHeaderID = partial.IDSOHeader, InvoiceDate = DateTime.Today, TotalAmount = 200, AppliedAmount = 200 });
+        Assert.Equal(1550m, logic.GetCustomerBalance(customer.IDCompany));
     }
 }
 

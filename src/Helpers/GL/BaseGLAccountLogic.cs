@@ -85,11 +85,12 @@ namespace Talrenia.Accounting.Helpers.GL
             if (string.IsNullOrWhiteSpace(vm.Description))
                 return null;
 
-            // The ID is taken from the view model before copying, and FindAsync must locate that
-            // row; the copy assumes it exists.
+            // The ID is taken from the view model before copying; an ID that matches no row
+            // gives null.
             var id = vm.IDGLAccount;
             var account = await db.GLAccount.FindAsync(vm.IDGLAccount);
-            Reflection.ReflectionCopy(vm, account!);
+            if (account == null) return null;
+            Reflection.ReflectionCopy(vm, account);
             await db.SaveChangesAsync();
             return id;
         }

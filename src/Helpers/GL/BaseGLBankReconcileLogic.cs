@@ -107,6 +107,7 @@ namespace Talrenia.Accounting.Helpers.GL
         public virtual async Task<TKey?> SaveGLBankReconcile<GLBankReconcileViewModel>(GLBankReconcileViewModel vm) where GLBankReconcileViewModel : class, IGLBankReconcileViewModel<TKey>, new()
         {
             var glBankReconcile = await db.GLBankReconcile.FindAsync(vm.IDGLBankReconcile);
+            if (glBankReconcile == null) return null;
 
             ReflectionCopy(vm, glBankReconcile);
             await db.SaveChangesAsync();

@@ -121,7 +121,7 @@ namespace Talrenia.Accounting.Helpers.GL
         {
             // A detail with no account chosen is not stored, and the caller gets null instead of
             // an id.
-            if (vm.GLAccountID.Equals(0))
+            if (vm.GLAccountID.Equals(default(TKey)))
                 return null;
 
             var model = db.GLDistributionDetail.Find(vm.IDGLDistributionDetail);

@@ -139,11 +139,11 @@ public abstract class BaseGLExportLogic<TKey> where TKey : struct, IEquatable<TK
 		}
 
 		// Set values as non-formula text by default - otherwise Excel will interpret account groupings as math formlulas
-		worksheet.Range(2, 1, rows.Count() + 1, 1)
+		worksheet.Range(3, 1, rows.Count() + 2, 1)
 			.Style.NumberFormat.Format = "@";
 
 		// Set values as non-formula text by default - otherwise Excel will interpret account groupings as math formlulas
-		worksheet.Range(2, 2, rows.Count() + 1, 2)
+		worksheet.Range(3, 2, rows.Count() + 2, 2)
 			.Style.NumberFormat.Format = "@";
 
 		// Autofit the column widths as they'll be quite small

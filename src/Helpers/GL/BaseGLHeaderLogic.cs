@@ -76,6 +76,7 @@ namespace Talrenia.Accounting.Helpers.GL
 
             TKey ReverseHeaderID = vm.IDGLHeader;
             var header = await db.GLHeader.FindAsync(vm.IDGLHeader);
+            if (header == null) return null;
             var currentStatus = header.GLHeaderStatusSys;
             if (currentStatus == "Pending")
             {
@@ -144,6 +145,7 @@ namespace Talrenia.Accounting.Helpers.GL
         {
             
             var toCopy = db.GLHeader.Find(id);
+            if (toCopy == null) return null;
 
             IGLHeader<TKey> header = db.GLHeader.New();
             
@@ -203,7 +205,7 @@ namespace Talrenia.Accounting.Helpers.GL
         public virtual async Task<TKey?> SaveGLDetail<GLDetailViewModel>(GLDetailViewModel vm) 
             where GLDetailViewModel : class, IGLDetailViewModel<TKey>, new()
         {
-            if (vm.GLAccountID.Equals(0)) return null;
+            if (vm.GLAccountID.Equals(default(TKey))) return null;
             
             var record = db.GLDetail.Find(vm.IDGLDetail);
             if (record == null)

@@ -60,13 +60,14 @@ public abstract class BaseGLPeriodLogic<TKey> where TKey : struct, IEquatable<TK
 
 	/// <summary>
 	/// A null start date on the period makes the comparison false, so it never counts as
-	/// overlapping.
+	/// overlapping. Another period that starts inside this one also overlaps, which catches a
+	/// range that contains a shorter period.
 	/// </summary>
 	private bool StartOverlapsOtherPeriod(IGLPeriod<TKey> period)
 	{
 		// Excluding the period's own key lets an edited period keep its dates without clashing
 		// with itself.
-		return db.GLPeriod.Any(p => (p.EndDate >= period.StartDate && p.StartDate <= period.StartDate) && !p.IDGLPeriod.Equals(period.IDGLPeriod));
+		return db.GLPeriod.Any(p => ((p.EndDate >= period.StartDate && p.StartDate <= period.StartDate) || (p.StartDate >= period.StartDate && p.StartDate <= period.EndDate)) && !p.IDGLPeriod.Equals(period.IDGLPeriod));
 	}
 
 	private bool EndOverlapsOtherPeriod(IGLPeriod<TKey> period)
@@ -141,9 +142,10 @@ public abstract class BaseGLPeriodLogic<TKey> where TKey : struct, IEquatable<TK
 
 		if (periods == null || periods.Count < 1) return result;
 
-		// The new fiscal year label comes from the earliest period's end year plus one, not from
-		// the old label. For example, a first period ending in 2023 gives "2024".
-		int actualYear = periods.FirstOrDefault().EndDate.Value.Year + 1;
+		// A numeric label is moved on by one, so a year from July 2024 to June 2025 labelled
+		// "2025" becomes "2026". Any other label falls back to the earliest period's end year plus
+		// one; for example, a first period ending in 2023 gives "2024".
+		int actualYear = int.TryParse(fiscalYear.FiscalYear, out var label) ? label + 1 : periods.FirstOrDefault().EndDate.Value.Year + 1;
 
 		foreach (var period in periods)
 		{

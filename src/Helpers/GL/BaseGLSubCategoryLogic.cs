@@ -113,6 +113,7 @@ namespace Talrenia.Accounting.Helpers.GL {
     /// <param name="id">The CodeGLSubcategory id.</param>
     public virtual async Task DeleteGLSubCategory(string id) {
       ICodeGLSubcategory codeGLSubcategory = await db.CodeGLSubcategory.FindAsync(id);
+      if (codeGLSubcategory == null) return;
       db.CodeGLSubcategory.Remove(codeGLSubcategory);
       await db.SaveChangesAsync();
     }
