@@ -54,7 +54,7 @@ public abstract class BaseAccountingCompanyLogic<TKey> : ICompanyLogic<TKey>
 	public virtual async Task<CompanyViewModel> GetCompany<CompanyViewModel>(TKey id, CancellationToken cancellationToken)
 			where CompanyViewModel : class, ICompanyViewModel<TKey>, new()
 	{
-		var model = await BaseCompanyLogic.GetCompany<CompanyViewModel>(id, default);
+		var model = await BaseCompanyLogic.GetCompany<CompanyViewModel>(id, cancellationToken);
 		if (model is not null)
 		{
 			if (model is IAccountingCompanyViewModel<TKey> company)

@@ -343,7 +343,7 @@ public class WorkOrderTests : InventoryTestBase
         await Assert.ThrowsAsync<RecordNotFoundException>(() => workOrders.GetWorkOrderItem<WorkOrderItemVM>(lineId));
 
         Assert.Equal("SUCCESS", await workOrders.ReloadBOMItems(id, "KIT2"));
-        Assert.Equal((part.IDItemMaster, 2m), Reread().Set<WorkOrderItem>().Select(w => new { w.ItemMasterID, w.QuantityNeeded }).AsEnumerable().Select(w => (w.ItemMasterID, w.QuantityNeeded)).Single());
+        Assert.Equal((part.IDItemMaster, 10m), Reread().Set<WorkOrderItem>().Select(w => new { w.ItemMasterID, w.QuantityNeeded }).AsEnumerable().Select(w => (w.ItemMasterID, w.QuantityNeeded)).Single());
         Assert.Equal("ERROR", await workOrders.ReloadBOMItems(9999, "KIT2"));
         Assert.Equal("OK", await workOrders.DeleteWorkOrderHeader(id));
         Assert.Equal("NOTFOUND", await workOrders.DeleteWorkOrderHeader(id));

@@ -16,6 +16,13 @@ public class CashPaymentLogic : BaseCashPaymentHeaderLogic<int>
     public CashPaymentLogic(Data.IAccountingDbContext<int> db, AccountingLogic logic) : base(db, logic) { }
 }
 
+/// <summary>A caller's accounting logic whose AP ledger posting is refused.</summary>
+public class RefusingAPPostLogic : AccountingLogic
+{
+    public RefusingAPPostLogic(Data.IAccountingDbContext<int> db) : base(db) { }
+    public override bool APHeaderAccept(int IDAPHeader, IList<IGLDetailViewModel<int>> grid) => false;
+}
+
 public abstract class PurchasingTestBase : TestDatabase
 {
     protected readonly ApplicationDefault defaults;
@@ -61,7 +68,35 @@ public class PurchaseOrderTests : PurchasingTestBase
         var back = Save(new POHeader { POHeaderTypeSys = "Purchase Return", POHeaderStatusSys = "Accepted", POToCompanyID = supplier.IDCompany, OrderDate = DateTime.Today });
         var returnLine = Save(new PODetail { POHeaderID = back.IDPOHeader, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Return", Quantity = 3, Cost = 5m, LineNumber = 1 });
         Assert.Equal("Posted", await logic.POHeaderReceiptPosting(back.IDPOHeader, false, new List<POReceiptVM> { new() { IDPODetail = returnLine.IDPODetail, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Return", Quantity = 3, Cost = 5m, LineNumber = 1, ReceivedQuantity = 1, LocationCode = "MAIN", Store = "S1", Bin = "B1" } }));
-        Assert.Equal(-2m, logic.GetItemOnPurchaseOrders(widget.IDItemMaster));
+        Assert.Equal((-10m, -2m), (logic.GetOpenPurchaseOrders(supplier.IDCompany), logic.GetItemOnPurchaseOrders(widget.IDItemMaster)));
+    }
+
+    [Fact]
+    public async Task A_receipt_failing_on_a_later_line_stores_nothing_and_a_received_serial_can_be_returned()
+    {
+        var serial = Save(new ItemMaster { ItemNumber = "SN-ITEM", LotSerialTypeSys = "SerialReceipt", Stocking = true });
+        var widget = Save(new ItemMaster { ItemNumber = "W-1", LotSerialTypeSys = "None", Stocking = true });
+        var po = Save(new POHeader { POHeaderTypeSys = "Purchase Order", POHeaderStatusSys = "Accepted", OrderDate = DateTime.Today });
+        var serialLine = Save(new PODetail { POHeaderID = po.IDPOHeader, ItemMasterID = serial.IDItemMaster, PODetailTypeSys = "Purchase", Quantity = 1, Cost = 100m });
+        var widgetLine = Save(new PODetail { POHeaderID = po.IDPOHeader, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Purchase", Quantity = 5, Cost = 2m });
+        POReceiptVM SerialReceipt(PODetail line, string type) => new() { IDPODetail = line.IDPODetail, ItemMasterID = serial.IDItemMaster, PODetailTypeSys = type, Cost = 100m, LineNumber = 1, ReceivedQuantity = 1, LocationCode = "MAIN", SerialNumber = "SN-1" };
+        var widgetReceipt = new POReceiptVM { IDPODetail = widgetLine.IDPODetail, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Purchase", Cost = 2m, LineNumber = 2, ReceivedQuantity = 5 };
+
+        Assert.Equal("Missing location, Receipt failed on Item: \"W-1\" on Line Number 2", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(serialLine, "Purchase"), widgetReceipt }));
+        using (var read = Reread())
+        {
+            Assert.Empty(read.Set<ItemTransaction>());
+            Assert.Empty(read.Set<ItemLotSerial>());
+            Assert.Equal("Accepted", read.Set<POHeader>().Single().POHeaderStatusSys);
+        }
+
+        widgetReceipt.LocationCode = "MAIN";
+        Assert.Equal("Posted", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(serialLine, "Purchase"), widgetReceipt }));
+        var back = Save(new POHeader { POHeaderTypeSys = "Purchase Return", POHeaderStatusSys = "Accepted", OrderDate = DateTime.Today });
+        var returnLine = Save(new PODetail { POHeaderID = back.IDPOHeader, ItemMasterID = serial.IDItemMaster, PODetailTypeSys = "Return", Quantity = 1, Cost = 100m });
+        Assert.Equal("Posted", await logic.POHeaderReceiptPosting(back.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(returnLine, "Return") }));
+        Assert.Equal(0m, Reread().Set<ItemLocation>().Single(l => l.ItemMasterID == serial.IDItemMaster).Quantity);
+        Assert.Equal("Serial Number already exists, Receipt failed on serialized Item: \"SN-ITEM\" on Line Number 0", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(serialLine, "Purchase") }));
     }
 
     [Fact]
@@ -157,6 +192,11 @@ public class PayablesTests : PurchasingTestBase
 
         var pending = Payable(80, "Pending");
         Save(new APPOLink { APHeaderID = pending.IDAPHeader, InvoiceQuantity = 1 });
+        var stale = await payables.GetAPHeader<APHeaderVM>(pending.IDAPHeader);
+        Assert.Equal("ERROR", new APHeaderLogic(db, new RefusingAPPostLogic(db)).AcceptAPHeader(stale, grid).status);
+        Assert.Equal("Pending", Reread().Set<APHeader>().Single(a => a.IDAPHeader == pending.IDAPHeader).APHeaderStatusSys);
+        (stale.APHeaderStatusSys, stale.VoidDate) = ("Accepted", DateTime.Today);
+        Assert.Equal("Failed", (await payables.VoidAPHeader(stale)).status);
         Assert.Equal("OK", (await payables.DeleteAPHeader(pending.IDAPHeader)).status);
         Assert.Empty(Reread().Set<APPOLink>());
         Assert.Equal("NotFound", (await payables.DeleteAPHeader(pending.IDAPHeader)).status);
@@ -217,6 +257,7 @@ public class CashPaymentTests : PurchasingTestBase
 
         var stored = await payments.GetCashPaymentHeader<CashPaymentHeaderVM>(id);
         Assert.Equal(("S-1", "1 Mill Road", true), (stored.CompanyNumber, stored.PayToAddress1, stored.IsEdit));
+        Assert.Equal("1001", (await payments.SaveCashPaymentHeader(stored, (List<APApprovalVM>)null)).Reference);
         await Assert.ThrowsAsync<Talrenia.Common.Validation.ModelValidationException>(() => payments.VoidCashPaymentHeader(stored));
         stored.VoidDate = DateTime.Today;
         Assert.True(await payments.VoidCashPaymentHeader(stored));
@@ -244,6 +285,10 @@ public class CashPaymentTests : PurchasingTestBase
         Assert.Contains("gridAPApproval", payments.ValidateModel(again, new List<IAPApprovalViewModel<int>>()).Errors.Keys);
         again.Amount = 0;
         Assert.Contains("Amount", payments.ValidateCashPaymentHeader(again).Errors.Keys);
+
+        defaults.APCashGLAccountID = null;
+        db.SaveChanges();
+        Assert.Null((await payments.NewCashPaymentHeader<CashPaymentHeaderVM>()).GLAccountNumber);
     }
 
     [Fact]
@@ -253,14 +298,19 @@ public class CashPaymentTests : PurchasingTestBase
         var vm = await NewCheck(600);
         var result = await payments.PostPayment(vm, Approvals(invoice), Grid(600, 0, 500));
         Assert.Equal(("ERROR", "Failed to post because credits do not equal debits."), (result.status, result.message));
-        Assert.Empty(Reread().Set<CashPaymentHeader>());
-        Assert.Empty(Reread().Set<APApproval>());
+        using (var read = Reread())
+        {
+            Assert.Empty(read.Set<CashPaymentHeader>());
+            Assert.Empty(read.Set<CashPaymentDetail>());
+            Assert.Equal(((int?)null, 600m), read.Set<APApproval>().AsEnumerable().Select(a => (a.CashPaymentHeaderID, a.ApprovedAmount)).Single());
+            Assert.Equal(("Accepted", 0m), read.Set<APHeader>().AsEnumerable().Select(a => (a.APHeaderStatusSys, a.AppliedAmount)).Single());
+            Assert.Equal(1001, read.Set<GLChecking>().Single().NextCheck);
+        }
 
         var open = Save(new CashPaymentHeader { CompanyID = supplier.IDCompany, GLAccountID = defaults.APCashGLAccountID.Value, CashPaymentHeaderTypeSys = "Check", CashPaymentHeaderStatusSys = "Open", Amount = 50 });
         var edit = await payments.GetCashPaymentHeader<CashPaymentHeaderVM>(open.IDCashPaymentHeader);
-        edit.Reference = "555";
         var saved = await payments.SaveCashPaymentHeader(edit, new List<APApprovalVM> { new() { APHeaderID = invoice.IDAPHeader, ApprovedAmount = 50, InvoiceNumber = "INV-600" } });
-        Assert.Equal("1002", saved.Reference);
-        Assert.Equal((open.IDCashPaymentHeader, 50m), Reread().Set<APApproval>().Select(a => new { a.CashPaymentHeaderID, a.ApprovedAmount }).AsEnumerable().Select(a => (a.CashPaymentHeaderID.Value, a.ApprovedAmount)).Single());
+        Assert.Equal("1001", saved.Reference);
+        Assert.Equal(50m, Reread().Set<APApproval>().Single(a => a.CashPaymentHeaderID == open.IDCashPaymentHeader).ApprovedAmount);
     }
 }

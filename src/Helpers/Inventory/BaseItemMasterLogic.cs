@@ -109,6 +109,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
         public virtual async Task<IItemMaster<TKey>> SaveItemMaster<ItemMasterViewModel>(ItemMasterViewModel vm) where ItemMasterViewModel : class, IItemMasterViewModel<TKey>, new()
         {
             var record = await db.ItemMaster.FindAsync(vm.IDItemMaster);
+            if (record == null) return null;
             Reflection.ReflectionCopy(vm, record);
             if (!string.IsNullOrEmpty(record.ItemNumber))
             {
@@ -460,8 +461,9 @@ namespace Talrenia.Accounting.Helpers.Inventory
                             newqty += item.IssueQuantity;
                         }
                     }
-                    // Runs even when every issue in the lot failed, posting a receipt of zero.
-                    BaseAccountingLogic.ReceiveInventory(newqty, vm.ItemMasterID, vm.LocationCode, vm.Store, vm.Bin, dt, q.Key, "None", "IR");
+                    // Skipped when every issue in the lot failed, so no receipt of zero is posted.
+                    if (newqty > 0)
+                        BaseAccountingLogic.ReceiveInventory(newqty, vm.ItemMasterID, vm.LocationCode, vm.Store, vm.Bin, dt, q.Key, "None", "IR");
                 }
             }
 

@@ -248,9 +248,9 @@ namespace Talrenia.Accounting.Helpers.Inventory
                             var newWOItem = db.WorkOrderItem.New();
                             newWOItem.WorkOrderHeaderID = workOrder.IDWorkOrderHeader;
                             newWOItem.ItemMasterID = childItem.IDItemMaster;
-                            // Unlike AddWorkOrderHeader, this takes the per-unit BOM quantity and
-                            // does not multiply it by the header quantity.
-                            newWOItem.QuantityNeeded = item.Quantity;
+                            // As in AddWorkOrderHeader, the per-unit BOM quantity is scaled by the
+                            // header quantity.
+                            newWOItem.QuantityNeeded = item.Quantity * workOrder.Quantity;
                             db.WorkOrderItem.Add(newWOItem);
                         }
                     }

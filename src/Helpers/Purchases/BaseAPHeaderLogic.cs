@@ -161,8 +161,9 @@ namespace Talrenia.Accounting.Helpers.Purchases
             }
 
             // The stored invoice is loaded by the view model's key, and all copied fields replace
-            // its values.
+            // its values. A key that matches no invoice gives null.
             var APHeader = await (db.APHeader.FindAsync(APHeaderVM.IDAPHeader));
+            if (APHeader is null) return null;
 
             Reflection.ReflectionCopy(APHeaderVM, APHeader);
 
@@ -227,12 +228,13 @@ namespace Talrenia.Accounting.Helpers.Purchases
 
             // Caller values overwrite the entity first. The Accepted status is then forced on top
             // of them, whatever status the caller sent.
+            var storedStatus = APHeader.APHeaderStatusSys;
             Reflection.ReflectionCopy(APHeaderVM, APHeader);
 
             APHeader.APHeaderStatusSys = "Accepted";
 
             // The Accepted status is stored before posting to the ledger. A false result from the
-            // posting returns ERROR, and this method does not revert that status.
+            // posting puts the stored status back and returns ERROR.
             db.SaveChanges();
 
             if (this.BaseAccountingLogic.APHeaderAccept(APHeader.IDAPHeader, glPost))
@@ -241,6 +243,8 @@ namespace Talrenia.Accounting.Helpers.Purchases
             }
             else
             {
+                APHeader.APHeaderStatusSys = storedStatus;
+                db.SaveChanges();
                 return new StatusResult() { status = "ERROR" };
             }
         }
@@ -260,13 +264,12 @@ namespace Talrenia.Accounting.Helpers.Purchases
                 return new StatusResult() { status = "Failed" };
             }
 
-            // The view model is copied onto the entity before the status check, so the status
-            // tested below is the one sent by the caller, not the one previously stored.
-            Reflection.ReflectionCopy(APHeaderVM, APHeader);
-
-            // Only Accepted or Hold invoices can be voided. Any other status returns Failed.
+            // Only Accepted or Hold invoices can be voided, by their stored status. Any other
+            // status returns Failed.
             if (APHeader.APHeaderStatusSys == "Accepted" || APHeader.APHeaderStatusSys == "Hold")
             {
+                // The view model is copied onto the entity only once the void goes ahead.
+                Reflection.ReflectionCopy(APHeaderVM, APHeader);
 
                 APHeader.APHeaderStatusSys = "Void";
                 // The Void status is saved before balances are updated, so the balance update sees
@@ -281,8 +284,7 @@ namespace Talrenia.Accounting.Helpers.Purchases
             else
             {
 
-                // In this branch nothing is saved here, but the copied values stay tracked on the
-                // context.
+                // Nothing is copied or saved in this branch.
                 return new StatusResult() { status = "Failed" };
             }
         }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Transactions;
 using Talrenia.Accounting.Data;
 using Talrenia.Accounting.ViewModels.APApproval;
 using Talrenia.Accounting.ViewModels.CashPaymentHeader;
@@ -27,12 +28,12 @@ namespace Talrenia.Accounting.Helpers.Purchases
         {
             var cashPayment = new CashPaymentHeaderViewModel();
             // With no default cash account configured, the ID falls back to default(TKey), and the
-            // lookup below then finds no account.
+            // lookup below then finds no account, which leaves the account number empty.
             cashPayment.GLAccountID = (await db.ApplicationDefault.Select(a => a.APCashGLAccountID).FirstOrDefaultAsync()).GetValueOrDefault();
             // Account number shown as Number, Number-Seg1 or Number-Seg1-Seg2. Segment2 is shown
             // only when Segment1 is set.
             var account = db.GLAccount.FirstOrDefault(a => a.IDGLAccount.Equals(cashPayment.GLAccountID));
-            cashPayment.GLAccountNumber = account.AccountNumber + (account.Segment1 == null ? "" : "-" + account.Segment1 + (account.Segment2 == null ? "" : "-" + account.Segment2));
+            if (account != null) cashPayment.GLAccountNumber = account.AccountNumber + (account.Segment1 == null ? "" : "-" + account.Segment1 + (account.Segment2 == null ? "" : "-" + account.Segment2));
             cashPayment.PaymentDate = DateTime.Now;
             cashPayment.CashPaymentHeaderTypeSys = await db.SysCashPaymentHeaderType.Where(a => a.Description == "Check").Select(a => a.SysValue).FirstOrDefaultAsync();
             // The next check number for the default cash account is offered as the reference. With
@@ -109,10 +110,10 @@ namespace Talrenia.Accounting.Helpers.Purchases
             where CashPaymentHeaderViewModel : class, ICashPaymentHeaderViewModel<TKey>, new()
             where APApprovalViewModel : IAPApproval<TKey>
         {
-            // For checks the reference is overwritten with the account's current NextCheck, so any
-            // number the user typed is dropped. With no GLChecking row the value is the default
-            // for its type.
-            if (cashPaymentHeader.CashPaymentHeaderTypeSys == "Check")
+            // A check without a number takes the account's current NextCheck; a check that has
+            // one, such as a posted payment, keeps it. With no GLChecking row the value is the
+            // default for its type.
+            if (cashPaymentHeader.CashPaymentHeaderTypeSys == "Check" && string.IsNullOrWhiteSpace(cashPaymentHeader.Reference))
             {
                 var nextCheck = await db.GLChecking.Where(a => a.GLAccountID.Equals(cashPaymentHeader.GLAccountID)).Select(a => a.NextCheck).FirstOrDefaultAsync();
                 cashPaymentHeader.Reference = nextCheck.ToString();
@@ -168,18 +169,22 @@ namespace Talrenia.Accounting.Helpers.Purchases
             // A void date is required before anything is loaded.
             if (!CashPaymentHeaderVM.VoidDate.HasValue) throw new ModelValidationException(nameof(CashPaymentHeaderVM.VoidDate), "Void Date is required.");
             var model = await db.CashPaymentHeader.Where(a => a.IDCashPaymentHeader.Equals(CashPaymentHeaderVM.IDCashPaymentHeader)).FirstAsync();
-            // The view model is copied onto the tracked entity before the status test, so the
-            // status checked is the incoming one. No save is made here.
-            Reflection.ReflectionCopy(CashPaymentHeaderVM, model);
-            // Only Open or Cleared payments are passed on to be voided; any other status returns
-            // false.
+            // Only payments stored as Open or Cleared are passed on to be voided, with the view
+            // model copied onto the tracked entity first; any other status returns false and
+            // copies nothing. No save is made here.
             if (model != null && (model.CashPaymentHeaderStatusSys == "Open" || model.CashPaymentHeaderStatusSys == "Cleared"))
+            {
+                Reflection.ReflectionCopy(CashPaymentHeaderVM, model);
                 ret = BaseAccountingLogic.VoidCashPayment(CashPaymentHeaderVM.IDCashPaymentHeader, CashPaymentHeaderVM.VoidDate.Value);
+            }
             return ret;
         }
         public virtual async Task<StatusResult<TKey?>> PostPayment<CashPaymentHeaderViewModel>(CashPaymentHeaderViewModel HeaderVM, IList<IAPApprovalViewModel<TKey>> gridAPApproval, IList<IGLDetailViewModel<TKey>> winGridGLPost)
             where CashPaymentHeaderViewModel : class, ICashPaymentHeaderViewModel<TKey>, new()
         {
+            // Every save below joins this transaction, which is committed only when the GL posting
+            // succeeds.
+            using var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled);
             // The header is always inserted as a new row, whatever key the view model carries, and
             // its key is read only after the save below.
             var model = db.CashPaymentHeader.New();
@@ -258,9 +263,9 @@ namespace Talrenia.Accounting.Helpers.Purchases
                     await db.SaveChangesAsync();
                 }
                 // Money left over after the selected invoices becomes a prepay line. Example:
-                // payment 1000, selected approved amounts 600 and 300, prepay 100. If the selected
+                // payment 1000, selected paid amounts 600 and 300, prepay 100. If the selected
                 // amounts reach or pass the payment, no line is built.
-                decimal prepay = HeaderVM.Amount - gridAPApproval.Where(a => a.Pay == true).Sum(a => a.ApprovedAmount);
+                decimal prepay = HeaderVM.Amount - gridAPApproval.Where(a => a.Pay == true).Sum(a => a.Amount);
                 if (prepay > 0)
                 {
                     // The save that follows stores this detail with the others.
@@ -274,14 +279,14 @@ namespace Talrenia.Accounting.Helpers.Purchases
             }
             // GL posting runs on its own and only reports a result string, so the header,
             // approvals, details and check-number bump must already be saved. On any result other
-            // than "Posted" only the approvals linked to this header and the header itself are
-            // removed; the NextCheck increment and the APHeader and CashPaymentDetail changes made
-            // above stay saved.
+            // than "Posted" the transaction is not committed, so all of them are rolled back; the
+            // header and the approvals linked to it are also removed from this context.
             db.SaveChanges(); //before posting, we must have a valid parent PK so we can create the detail lines
             var GLDetails = winGridGLPost.Select(a => new GLDetailViewModelWrapper<TKey>(a)).ToList();
             var glResult = BaseAccountingLogic.PostGL(DateTime.Now, "CashPaymentHeader", model.IDCashPaymentHeader, $"Cash Payment {model.IDCashPaymentHeader}", GLDetails);
             if (glResult == "Posted")
             {
+                scope.Complete();
                 return new StatusResult<TKey?>() { status = "OK", data = model.IDCashPaymentHeader };
             }
             else

@@ -122,7 +122,7 @@ namespace Talrenia.Accounting.Helpers.Sales
 			return new Tuple<TKey, string>(chID, result);
 		}
 
-		public virtual async Task<CashReceiptHeaderViewModel> GetCashReceiptHeader<CashReceiptHeaderViewModel>(Int32 IDCashReceiptHeader) where CashReceiptHeaderViewModel : class, ICashReceiptHeaderViewModel<TKey>, new()
+		public virtual async Task<CashReceiptHeaderViewModel> GetCashReceiptHeader<CashReceiptHeaderViewModel>(TKey IDCashReceiptHeader) where CashReceiptHeaderViewModel : class, ICashReceiptHeaderViewModel<TKey>, new()
 		{
 			var vm = new CashReceiptHeaderViewModel();
 

@@ -34,8 +34,9 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
         public override async Task Run(CancellationToken cancellationToken)
         {
             // FirstOrDefaultAsync returns null when no order matches the workflow record, and
-            // PurchasingAgentEmail dereferences soheader without checking.
+            // then nothing is sent.
             Talrenia.Accounting.Models.ISOHeader<TKey> soheader = await db.SOHeader.Where(a => a.IDSOHeader.Equals(this.workflow.RecordID)).FirstOrDefaultAsync();
+            if (soheader == null) return;
 
             await PurchasingAgentEmail(soheader);
         }
