@@ -236,7 +236,7 @@ namespace Talrenia.Accounting.Helpers.Sales
         /// </summary>
         /// <param name="IDARDetail">The Sales Order Detail ID</param>
         /// <returns>Sales Order Detail ViewModel</returns>
-        public virtual async Task<ARDetailViewModel> GetARDetail<ARDetailViewModel>(int IDARDetail) where ARDetailViewModel : class, IARDetailViewModel<TKey>, new()
+        public virtual async Task<ARDetailViewModel> GetARDetail<ARDetailViewModel>(TKey IDARDetail) where ARDetailViewModel : class, IARDetailViewModel<TKey>, new()
         {
             ARDetailViewModel vm = new();
 
@@ -411,7 +411,7 @@ namespace Talrenia.Accounting.Helpers.Sales
             }
         }
 
-        public virtual async Task<T?> GetARHeader<T>(int IDARHeader) where T : class, IARHeaderViewModel<TKey>, new()
+        public virtual async Task<T?> GetARHeader<T>(TKey IDARHeader) where T : class, IARHeaderViewModel<TKey>, new()
         {
             T vm = new();
 
