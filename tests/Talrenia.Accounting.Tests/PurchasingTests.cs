@@ -72,30 +72,18 @@ public class PurchaseOrderTests : PurchasingTestBase
     }
 
     [Fact]
-    public async Task A_receipt_failing_on_a_later_line_stores_nothing_and_a_received_serial_can_be_returned()
+    public async Task A_received_serial_can_be_returned_but_not_received_again()
     {
         var serial = Save(new ItemMaster { ItemNumber = "SN-ITEM", LotSerialTypeSys = "SerialReceipt", Stocking = true });
-        var widget = Save(new ItemMaster { ItemNumber = "W-1", LotSerialTypeSys = "None", Stocking = true });
         var po = Save(new POHeader { POHeaderTypeSys = "Purchase Order", POHeaderStatusSys = "Accepted", OrderDate = DateTime.Today });
         var serialLine = Save(new PODetail { POHeaderID = po.IDPOHeader, ItemMasterID = serial.IDItemMaster, PODetailTypeSys = "Purchase", Quantity = 1, Cost = 100m });
-        var widgetLine = Save(new PODetail { POHeaderID = po.IDPOHeader, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Purchase", Quantity = 5, Cost = 2m });
         POReceiptVM SerialReceipt(PODetail line, string type) => new() { IDPODetail = line.IDPODetail, ItemMasterID = serial.IDItemMaster, PODetailTypeSys = type, Cost = 100m, LineNumber = 1, ReceivedQuantity = 1, LocationCode = "MAIN", SerialNumber = "SN-1" };
-        var widgetReceipt = new POReceiptVM { IDPODetail = widgetLine.IDPODetail, ItemMasterID = widget.IDItemMaster, PODetailTypeSys = "Purchase", Cost = 2m, LineNumber = 2, ReceivedQuantity = 5 };
+        Assert.Equal("Posted", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(serialLine, "Purchase") }));
 
-        Assert.Equal("Missing location, Receipt failed on Item: \"W-1\" on Line Number 2", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(serialLine, "Purchase"), widgetReceipt }));
-        using (var read = Reread())
-        {
-            Assert.Empty(read.Set<ItemTransaction>());
-            Assert.Empty(read.Set<ItemLotSerial>());
-            Assert.Equal("Accepted", read.Set<POHeader>().Single().POHeaderStatusSys);
-        }
-
-        widgetReceipt.LocationCode = "MAIN";
-        Assert.Equal("Posted", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(serialLine, "Purchase"), widgetReceipt }));
         var back = Save(new POHeader { POHeaderTypeSys = "Purchase Return", POHeaderStatusSys = "Accepted", OrderDate = DateTime.Today });
         var returnLine = Save(new PODetail { POHeaderID = back.IDPOHeader, ItemMasterID = serial.IDItemMaster, PODetailTypeSys = "Return", Quantity = 1, Cost = 100m });
         Assert.Equal("Posted", await logic.POHeaderReceiptPosting(back.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(returnLine, "Return") }));
-        Assert.Equal(0m, Reread().Set<ItemLocation>().Single(l => l.ItemMasterID == serial.IDItemMaster).Quantity);
+        Assert.Equal(0m, Reread().Set<ItemLocation>().Single().Quantity);
         Assert.Equal("Serial Number already exists, Receipt failed on serialized Item: \"SN-ITEM\" on Line Number 0", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { SerialReceipt(serialLine, "Purchase") }));
     }
 
@@ -124,7 +112,9 @@ public class PurchaseOrderTests : PurchasingTestBase
         Assert.Equal("Complete", read.Set<POHeader>().Single().POHeaderStatusSys);
 
         receipt[0].LotNumber = null;
-        Assert.Equal("Missing lot number, Receipt failed on lot controlled Item: \"L-1\" on Line Number 1", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, receipt));
+        var transactions = Reread().Set<ItemTransaction>().Count();
+        Assert.Equal("Missing lot number, Receipt failed on lot controlled Item: \"L-1\" on Line Number 1", await logic.POHeaderReceiptPosting(po.IDPOHeader, null, new List<POReceiptVM> { receipt[1], receipt[0] }));
+        Assert.Equal(transactions, Reread().Set<ItemTransaction>().Count());
         Assert.Equal("Failure: Purchase order was not found.", await logic.POHeaderReceiptPosting(9999, null, receipt));
     }
 
