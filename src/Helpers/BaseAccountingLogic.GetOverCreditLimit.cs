@@ -6,7 +6,7 @@ namespace Talrenia.Accounting.Helpers
 {
     // Kept out of the build: this credit check reads PartyAccounting and StateCode sets and
     // SOHeader.SalesDate of another version of the product. This version's credit check is
-    // HasGLCreditLimitExceededAsync in BaseAccountingLogic.14.cs.
+    // HasGLCreditLimitExceededAsync in BaseAccountingLogic.AccountLookupAndCreditLimit.cs.
     public abstract partial class BaseAccountingLogic<TKey> where TKey : struct, IEquatable<TKey>
     {
         public virtual async Task<bool> GetOverCreditLimit(TKey BillToCompanyID)
