@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using Talrenia.Company.Data;
 
 namespace Talrenia.Accounting.Helpers
 {
@@ -65,7 +64,7 @@ namespace Talrenia.Accounting.Helpers
         /// </summary>
         public async Task<bool> HasGLCreditLimitExceededAsync(TKey BillToCompanyID)
         {
-            var company = await ((ICompanyDbContext<TKey>)db).Company.Where(a => a.IDCompany.Equals(BillToCompanyID)).FirstOrDefaultAsync();
+            var company = await db.Company.Where(a => a.IDCompany.Equals(BillToCompanyID)).FirstOrDefaultAsync();
             if (company != null && company.CreditLimit.GetValueOrDefault() != 0)
             {
                 var customerBalance = GetCustomerBalance(BillToCompanyID);

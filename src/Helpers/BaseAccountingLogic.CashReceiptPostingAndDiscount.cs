@@ -29,7 +29,7 @@ namespace Talrenia.Accounting.Helpers
             }
             var cashReceiptHeaderType = cashReceiptHeader.CashReceiptHeaderTypeSys;
 
-            var ApplicationDefault = db.ApplicationDefault.Select(e => e)
+            var ApplicationDefault = db.ApplicationDefault
                 .FirstOrDefault();
 
             if (ApplicationDefault is null)
@@ -147,10 +147,9 @@ namespace Talrenia.Accounting.Helpers
             }
 
             // A receipt with no date is posted at the current time.
-            var TransNumber = this.PostGL(cashReceiptHeader.ReceiptDate ?? DateTime.Now
+            return this.PostGL(cashReceiptHeader.ReceiptDate ?? DateTime.Now
                 , nameof(db.CashReceiptHeader), CashReceiptHeaderID
                 , "Cash Receipt " + (Void ? "Voided " : "") + cashReceiptHeaderType + " " + CashReceiptHeaderID.ToString(), GLHeaderDetailItems);
-            return TransNumber;
         }
 
         /// <summary>

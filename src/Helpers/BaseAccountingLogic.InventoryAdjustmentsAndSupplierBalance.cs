@@ -10,7 +10,7 @@ using Talrenia.Common.Models;
 namespace Talrenia.Accounting.Helpers
 {
     /// <summary>
-    /// Common base class for logic related to the Accouting module.
+    /// Common base class for logic related to the Accounting module.
     /// </summary>
     public abstract partial class BaseAccountingLogic<TKey>
         where TKey : struct, IEquatable<TKey>
@@ -81,7 +81,6 @@ namespace Talrenia.Accounting.Helpers
         {
             bool result = false;
             string Description = "";
-            string TransactionNumberOut = "";
             decimal AdjustedMoney = 0.0M;
 
             var im = db.ItemMaster.Find(ItemMasterID);
@@ -100,24 +99,24 @@ namespace Talrenia.Accounting.Helpers
                     db.SaveChanges();
                     result = true;
 
-                    var ad = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+                    var ad = db.ApplicationDefault.FirstOrDefault();
                     // GL posting happens only when the defaults enable it and the value changed.
                     // When there is nothing on hand the cost still changes, but nothing is posted.
                     if (ad != null && ad.PostToGL && AdjustedMoney != 0.00M)
                     {
                         List<GLDetailViewModelWrapper<TKey>> glds = new List<GLDetailViewModelWrapper<TKey>>();
-                        var gld = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                        var inventoryLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
                         // An increase debits Inventory and credits Inventory Adjustments by the
                         // same amount, so the entry balances.
-                        gld.GLDetail.GLAccountID = ad.InventoryGLAccountID.GetValueOrDefault();
-                        gld.Debit = AdjustedMoney;
-                        glds.Add(gld);
-                        var gld1 = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                        gld1.GLDetail.GLAccountID = ad.InventoryAdjustmentsGLAccountID.GetValueOrDefault();
-                        gld1.Credit = AdjustedMoney;
-                        glds.Add(gld1);
+                        inventoryLine.GLDetail.GLAccountID = ad.InventoryGLAccountID.GetValueOrDefault();
+                        inventoryLine.Debit = AdjustedMoney;
+                        glds.Add(inventoryLine);
+                        var adjustmentLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                        adjustmentLine.GLDetail.GLAccountID = ad.InventoryAdjustmentsGLAccountID.GetValueOrDefault();
+                        adjustmentLine.Credit = AdjustedMoney;
+                        glds.Add(adjustmentLine);
                         Description = "Average Cost Increased on Item: " + im.ItemNumber;
-                        TransactionNumberOut = PostGL(PostDate.HasValue ? PostDate.GetValueOrDefault() : DateTime.Now, "ItemMaster", ItemMasterID, Description, glds);
+                        PostGL(PostDate ?? DateTime.Now, "ItemMaster", ItemMasterID, Description, glds);
                     }
                 }
                 else if (im.AverageCost > NewAverageCost)
@@ -129,20 +128,20 @@ namespace Talrenia.Accounting.Helpers
                     db.SaveChanges();
                     result = true;
 
-                    var ad = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+                    var ad = db.ApplicationDefault.FirstOrDefault();
                     if (ad != null && ad.PostToGL && AdjustedMoney != 0.00M)
                     {
                         List<GLDetailViewModelWrapper<TKey>> glds = new List<GLDetailViewModelWrapper<TKey>>();
-                        var gld = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                        gld.GLDetail.GLAccountID = ad.InventoryGLAccountID.GetValueOrDefault();
-                        gld.Credit = AdjustedMoney;
-                        glds.Add(gld);
-                        var gld1 = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                        gld1.GLDetail.GLAccountID = ad.InventoryAdjustmentsGLAccountID.GetValueOrDefault();
-                        gld1.Debit = AdjustedMoney;
-                        glds.Add(gld1);
+                        var inventoryLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                        inventoryLine.GLDetail.GLAccountID = ad.InventoryGLAccountID.GetValueOrDefault();
+                        inventoryLine.Credit = AdjustedMoney;
+                        glds.Add(inventoryLine);
+                        var adjustmentLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                        adjustmentLine.GLDetail.GLAccountID = ad.InventoryAdjustmentsGLAccountID.GetValueOrDefault();
+                        adjustmentLine.Debit = AdjustedMoney;
+                        glds.Add(adjustmentLine);
                         Description = "Average Cost Decreased on Item: " + im.ItemNumber;
-                        TransactionNumberOut = PostGL(PostDate.HasValue ? PostDate.GetValueOrDefault() : DateTime.Now, "ItemMaster", ItemMasterID, Description, glds);
+                        PostGL(PostDate ?? DateTime.Now, "ItemMaster", ItemMasterID, Description, glds);
                     }
                 }
             }

@@ -91,7 +91,7 @@ namespace Talrenia.Accounting.Helpers
 
                     decimal TotalCost = iTransaction.TransactionCost * iTransaction.Quantity;
 
-                    IApplicationDefault<TKey>? iAppDefault = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+                    IApplicationDefault<TKey>? iAppDefault = db.ApplicationDefault.FirstOrDefault();
                     if (iAppDefault is not null)
                     {
 
@@ -219,7 +219,7 @@ namespace Talrenia.Accounting.Helpers
 
                     decimal TotalCost = iTransaction.TransactionCost * iTransaction.Quantity;
 
-                    IApplicationDefault<TKey>? iAppDefault = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+                    IApplicationDefault<TKey>? iAppDefault = db.ApplicationDefault.FirstOrDefault();
                     if (iAppDefault is not null)
                     {
 
@@ -395,7 +395,7 @@ namespace Talrenia.Accounting.Helpers
 
                 decimal TotalCost = iTransaction.TransactionCost * iTransaction.Quantity;
 
-                IApplicationDefault<TKey>? iAppDefault = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+                IApplicationDefault<TKey>? iAppDefault = db.ApplicationDefault.FirstOrDefault();
                 if (iAppDefault is not null)
                 {
 

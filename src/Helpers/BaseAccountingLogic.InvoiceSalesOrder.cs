@@ -189,7 +189,7 @@ namespace Talrenia.Accounting.Helpers
                     }
                     db.SaveChanges();
                 }
-                IApplicationDefault<TKey> applicationDefault = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+                IApplicationDefault<TKey> applicationDefault = db.ApplicationDefault.FirstOrDefault();
                 if (applicationDefault != null && applicationDefault.PostToGL == true)
                 {
                     // A zero total posts nothing. A negative total, as on a credit memo, still

@@ -14,7 +14,7 @@ namespace Talrenia.Accounting.Helpers
 
             // Only Accepted and Partial headers count. The list is loaded once and then split in
             // memory, by line type and by header status.
-            var existsOrders = (from d in db.SODetail
+            var orderLines = (from d in db.SODetail
                                 join h in db.SOHeader
                                 on d.SOHeaderID equals h.IDSOHeader
                                 where d.ItemMasterID.Equals(id) &&
@@ -26,33 +26,33 @@ namespace Talrenia.Accounting.Helpers
                                     HeaderStatus = h.SOHeaderStatusSys
                                 }).ToList();
 
-            if (existsOrders.Count > 0)
+            if (orderLines.Count > 0)
             {
                 // Return lines reduce the committed quantity. For example, Sale lines of 10 and
                 // Return lines of 3 give 7.
-                var salesOrders = existsOrders.Where(p => p.detail.SODetailTypeSys == "Sale").Sum(p => p.detail.Quantity);
-                var returnOrders = existsOrders.Where(p => p.detail.SODetailTypeSys == "Return").Sum(p => p.detail.Quantity);
+                var salesOrders = orderLines.Where(p => p.detail.SODetailTypeSys == "Sale").Sum(p => p.detail.Quantity);
+                var returnOrders = orderLines.Where(p => p.detail.SODetailTypeSys == "Return").Sum(p => p.detail.Quantity);
                 result += salesOrders;
                 result -= returnOrders;
             }
 
             // Only lines on Partial orders are netted against item transactions, because Accepted
             // orders are counted at their full line quantity.
-            var soDetailsIds = existsOrders.Where(p => p.HeaderStatus == "Partial").Select(p => p.detail.IDSODetail).ToList();
-            var deliveredOrders = db.ItemTransaction.Where(
+            var soDetailsIds = orderLines.Where(p => p.HeaderStatus == "Partial").Select(p => p.detail.IDSODetail).ToList();
+            var transactions = db.ItemTransaction.Where(
                     t => t.TableName == "SODetail" &&
                     soDetailsIds.Contains(t.RecordID)).ToList();
 
-            if (deliveredOrders.Count > 0)
+            if (transactions.Count > 0)
             {
                 // On partially delivered orders, "SR" transactions add back to the committed
                 // quantity and "SO" transactions, stored negative, subtract from it when added.
                 // If the Partial list is empty, Contains matches nothing and the result stays as
                 // computed above.
-                var salesOrders = deliveredOrders.Where(t => t.ItemTransactionTypeSys == "SR").Sum(p => p.Quantity);
-                var returnOrders = deliveredOrders.Where(t => t.ItemTransactionTypeSys == "SO").Sum(p => p.Quantity);
-                result += salesOrders;
-                result += returnOrders;                
+                var returned = transactions.Where(t => t.ItemTransactionTypeSys == "SR").Sum(p => p.Quantity);
+                var shipped = transactions.Where(t => t.ItemTransactionTypeSys == "SO").Sum(p => p.Quantity);
+                result += returned;
+                result += shipped;
             }
 
             return result;
@@ -60,8 +60,6 @@ namespace Talrenia.Accounting.Helpers
 
         public virtual decimal GetCustomerBalance(TKey CompanyID)
         {
-            decimal result = 0;
-
             // Only the unapplied part of each accepted invoice counts toward the balance.
             var totalInvoices = db.ARHeader.Where(a => a.BillToCompanyID.Equals(CompanyID) && a.ARHeaderTypeSys == "Invoice" && a.ARHeaderStatusSys == "Accepted")
                 .Sum(a => a.TotalAmount - a.AppliedAmount);
@@ -88,8 +86,7 @@ namespace Talrenia.Accounting.Helpers
 
             // Example: invoices 500, credit memos 100, uninvoiced sales 600, uninvoiced returns 50
             // gives a balance of 950.
-            result = (totalInvoices - totalCreditMemo) + totalSales - totalReturn;
-            return result;
+            return (totalInvoices - totalCreditMemo) + totalSales - totalReturn;
         }
     }
 }

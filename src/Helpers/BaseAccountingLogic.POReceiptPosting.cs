@@ -25,7 +25,6 @@ namespace Talrenia.Accounting.Helpers
             // tells them apart by text, since no exception is thrown for validation failures.
             var poheader = await db.POHeader.FindAsync(POHeaderID);
 
-            string ErrorMessage = "Posted";
             decimal totalpurchasecost = 0, totalreturncost = 0;
             // Every save below joins this transaction, so an early return for a failing line
             // rolls back the lines already processed; only the end of a full receipt commits.
@@ -121,7 +120,6 @@ namespace Talrenia.Accounting.Helpers
                                     db.ItemLocation.Add(newitemlocation);
                                     await db.SaveChangesAsync();
                                     ItemLocationID = newitemlocation.IDItemLocation;
-                                    newitemlocation = null;
                                 }
                                 else
                                 {
@@ -175,7 +173,6 @@ namespace Talrenia.Accounting.Helpers
                                             // created by the shared insert below.
                                             uselotserial = true;
                                         }
-                                        itemlotserial = null;
                                     }
 
                                     // Serial items always get a new row, which the duplicate check
@@ -202,10 +199,8 @@ namespace Talrenia.Accounting.Helpers
                                         db.ItemLotSerial.Add(newlotserial);
                                         await db.SaveChangesAsync();
                                         ItemLotSerialID = newlotserial.IDItemLotSerial;
-                                        newlotserial = null;
                                     }
                                 }
-                                itemlocation = null;
                             }
 
                             var itemtransaction = db.ItemTransaction.New();
@@ -247,21 +242,16 @@ namespace Talrenia.Accounting.Helpers
                             {
                                 totalreturncost += (itemtransaction.TransactionCost * itemtransaction.Quantity);
                             }
-
-                            itemtransaction = null;
                         }
                         else
                         {
                             return "Invalid Item on Line Number " + detail.LineNumber.ToString();
                         }
-
-                        item = null;
                     }
                     else
                     {
                         return "Invalid Purchase Detail on Line Number " + detail.LineNumber.ToString();
                     }
-                    orderdetail = null;
                 }
 
                 //update the header to reflect the completion status
@@ -308,14 +298,13 @@ namespace Talrenia.Accounting.Helpers
                         // outstanding.
                         await db.SaveChangesAsync();
                     }
-                    details = null;
                 }
 
                 //do the purchase order cost
-                var g = await db.ApplicationDefault.Select(g => g).FirstOrDefaultAsync();
-                if (g != null)
+                var defaults = await db.ApplicationDefault.FirstOrDefaultAsync();
+                if (defaults != null)
                 {
-                    if (g.PostToGL == true)
+                    if (defaults.PostToGL == true)
                     {
                         // When both totals are zero, no journal entry is made.
                         if ((totalpurchasecost != 0) || (totalreturncost != 0))
@@ -329,47 +318,38 @@ namespace Talrenia.Accounting.Helpers
                                 var debit = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
                                 // A missing account ID turns into the default TKey value instead
                                 // of stopping the posting.
-                                debit.GLDetail.GLAccountID = g.InventoryGLAccountID.GetValueOrDefault();
+                                debit.GLDetail.GLAccountID = defaults.InventoryGLAccountID.GetValueOrDefault();
                                 debit.Debit = totalpurchasecost;
                                 gldetails.Add(debit);
                                 var credit = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                                credit.GLDetail.GLAccountID = g.AccruedPayablesGLAccountID.GetValueOrDefault();
+                                credit.GLDetail.GLAccountID = defaults.AccruedPayablesGLAccountID.GetValueOrDefault();
                                 credit.Credit = totalpurchasecost;
                                 gldetails.Add(credit);
-
-                                debit = null;
-                                credit = null;
                             }
 
                             if (totalreturncost != 0)
                             {
-                                var debit = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                                debit.GLDetail.GLAccountID = g.InventoryGLAccountID.GetValueOrDefault();
+                                var credit = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                                credit.GLDetail.GLAccountID = defaults.InventoryGLAccountID.GetValueOrDefault();
                                 // The return total is negative, so Math.Abs turns it into a
                                 // positive credit; for example -30.00 credits inventory 30.00 and
                                 // debits payables 30.00.
-                                debit.Credit = Math.Abs(totalreturncost);
-                                gldetails.Add(debit);
-                                var credit = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                                credit.GLDetail.GLAccountID = g.AccruedPayablesGLAccountID.GetValueOrDefault();
-                                credit.Debit = Math.Abs(totalreturncost);
+                                credit.Credit = Math.Abs(totalreturncost);
                                 gldetails.Add(credit);
-
-                                debit = null;
-                                credit = null;
+                                var debit = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                                debit.GLDetail.GLAccountID = defaults.AccruedPayablesGLAccountID.GetValueOrDefault();
+                                debit.Debit = Math.Abs(totalreturncost);
+                                gldetails.Add(debit);
                             }
 
                             string PostDescription = "Purchase Order Receipt " + poheader.IDPOHeader.ToString();
 
-                            // PostGL is called without await, and its result is not checked, so a
-                            // posting failure does not change the returned "Posted".
+                            // PostGL's result is not checked, so a posting failure does not change
+                            // the returned "Posted".
                             PostGL(DateTime.Now, "poheader", poheader.IDPOHeader, PostDescription, gldetails);
-                            gldetails = null;
-                            PostDescription = null;
                         }
                     }
                 }
-                g = null;
                 scope.Complete();
             }
             else
@@ -379,7 +359,7 @@ namespace Talrenia.Accounting.Helpers
                 return "Failure: Purchase order was not found.";
             }
 
-            return ErrorMessage;
+            return "Posted";
         }
     }
 }

@@ -9,7 +9,6 @@ namespace Talrenia.Accounting.Helpers
     {
         public virtual decimal GetOpenPurchaseOrders(TKey CompanyID)
         {
-            decimal val = 0;
             // Received quantity is summed per detail inside the query. The nullable cast with ?? 0
             // makes a line with no transactions count as zero received.
             var qry = db.POHeader.Join(
@@ -34,14 +33,13 @@ namespace Talrenia.Accounting.Helpers
             // ship. For example, 3 returned with 1 shipped at cost 5 gives (3 + -1) * 5 = 10,
             // which is taken off the order total.
             var qryReturn = qry.Where(s => s.POHeaderTypeSys == "Purchase Return").Sum(s => (s.QuantityOrdered + s.QuantityReceived) * s.Cost);
-            val = qryOrder - qryReturn;
-            return val;
+            return qryOrder - qryReturn;
         }
 
         public virtual decimal GetItemOnPurchaseOrders(TKey id)
         {
             decimal val = 0;
-            var poHeaders = db.PODetail.Join(
+            var orderLines = db.PODetail.Join(
                     db.POHeader,
                     d => d.POHeaderID,
                     h => h.IDPOHeader,
@@ -51,25 +49,25 @@ namespace Talrenia.Accounting.Helpers
                     .Select(x => new { detail = x.d, HeaderStatus = x.h.POHeaderStatusSys }).ToList();
 
 
-            if (poHeaders.Count > 0)
+            if (orderLines.Count > 0)
             {
-                decimal r = poHeaders.Where(p => p.detail.PODetailTypeSys == "Purchase").Sum(p => p.detail.Quantity);
-                decimal etr = poHeaders.Where(p => p.detail.PODetailTypeSys == "Return").Sum(p => p.detail.Quantity);
-                val = val + r - etr;
+                decimal purchased = orderLines.Where(p => p.detail.PODetailTypeSys == "Purchase").Sum(p => p.detail.Quantity);
+                decimal returned = orderLines.Where(p => p.detail.PODetailTypeSys == "Return").Sum(p => p.detail.Quantity);
+                val = val + purchased - returned;
             }
 
             // Only lines on Partial headers can have receipts, so Accepted lines keep their full
             // ordered quantity.
-            var poDetailIds = poHeaders.Where(p => p.HeaderStatus == "Partial").Select(p => p.detail.IDPODetail).ToList();
-            var items = db.ItemTransaction.Where(t => t.TableName == "PODetail" && poDetailIds.Contains(t.RecordID)).ToList();
+            var poDetailIds = orderLines.Where(p => p.HeaderStatus == "Partial").Select(p => p.detail.IDPODetail).ToList();
+            var transactions = db.ItemTransaction.Where(t => t.TableName == "PODetail" && poDetailIds.Contains(t.RecordID)).ToList();
 
-            if (items.Count > 0)
+            if (transactions.Count > 0)
             {
                 // PO transactions (receipts, positive) and PR transactions (return shipments,
                 // stored negative) are both subtracted, so each moves its line toward zero.
-                decimal r = items.Where(t => t.ItemTransactionTypeSys == "PR").Sum(p => p.Quantity);
-                decimal etr = items.Where(t => t.ItemTransactionTypeSys == "PO").Sum(p => p.Quantity);
-                val = val - r - etr;
+                decimal returnsShipped = transactions.Where(t => t.ItemTransactionTypeSys == "PR").Sum(p => p.Quantity);
+                decimal received = transactions.Where(t => t.ItemTransactionTypeSys == "PO").Sum(p => p.Quantity);
+                val = val - returnsShipped - received;
             }
 
             return val;
@@ -78,28 +76,28 @@ namespace Talrenia.Accounting.Helpers
         public virtual DateTime? GetPaymentTermDueDate(TKey PaymentTermID, DateTime BasisDate)
         {
             var term = db.PaymentTerm.Find(PaymentTermID);
-            DateTime _date;
+            DateTime dueDate;
             if (term != null)
             {
                 if (term.TermTypeSys == "Prox")
                 {
                     // A ClosingDay past the end of the basis month falls on its last day, for
                     // example 31 in April gives April 30.
-                    _date = new DateTime(BasisDate.Year, BasisDate.Month, Math.Min(term.ClosingDay, DateTime.DaysInMonth(BasisDate.Year, BasisDate.Month)));
+                    dueDate = new DateTime(BasisDate.Year, BasisDate.Month, Math.Min(term.ClosingDay, DateTime.DaysInMonth(BasisDate.Year, BasisDate.Month)));
                     // On or after the closing day the due date moves to the same day of the next
                     // month.
                     if (BasisDate.Day >= term.ClosingDay)
-                        _date = _date.AddMonths(1);
+                        dueDate = dueDate.AddMonths(1);
                 }
                 else
-                    _date = BasisDate.AddDays((double)term.DueDays);
+                    dueDate = BasisDate.AddDays(term.DueDays);
             }
             else
             {
                 // An unknown term falls back to the basis date itself, so null is never returned.
-                _date = BasisDate;
+                dueDate = BasisDate;
             }
-            return _date;
+            return dueDate;
         }
     }
 }

@@ -14,8 +14,6 @@ namespace Talrenia.Accounting.Helpers
     {
         public virtual decimal GetYTDPurchases(TKey CompanyID)
         {
-            decimal g = new decimal(0);
-
             DateTime FirstOfYear = new DateTime(DateTime.Now.Year, 1, 1);
             DateTime LastOfYear = new DateTime(DateTime.Now.Year, 12, 31);
 
@@ -35,8 +33,7 @@ namespace Talrenia.Accounting.Helpers
                             .Sum(a => a.InvoiceAmount);
 
             // CALCULATE YTD PURCHASE TOTAL
-            g = YTDBilled - YTDDebitMemos;
-            return g;
+            return YTDBilled - YTDDebitMemos;
         }
 
         /// <summary>
@@ -111,8 +108,6 @@ namespace Talrenia.Accounting.Helpers
             }
             else
             {
-                decimal vTotavgdefault = default;
-
                 decimal subtotal = 0;
                 decimal tax = 0;
                 decimal finalTotal = 0;
@@ -120,8 +115,7 @@ namespace Talrenia.Accounting.Helpers
 
                 if (TaxRate == null)
                 {
-                    vTotavgdefault = r.TaxRate;
-                    TaxRate = vTotavgdefault;
+                    TaxRate = r.TaxRate;
                 }
 
                 if (TaxExempt == null)
@@ -129,41 +123,41 @@ namespace Talrenia.Accounting.Helpers
                     TaxExempt = r.TaxExempt;
                 }
 
-                var lij = db.PODetail.Where(a => a.POHeaderID.Equals(r.IDPOHeader)).ToList();
+                var details = db.PODetail.Where(a => a.POHeaderID.Equals(r.IDPOHeader)).ToList();
 
                 decimal dcmline = 0.00M;
 
-                if (lij.Where(a => a.PODetailTypeSys == "Purchase").Any())
+                if (details.Where(a => a.PODetailTypeSys == "Purchase").Any())
                 {
-                    dcmline = lij.Where(a => a.PODetailTypeSys == "Purchase").Sum(a => a.Quantity * a.Cost);
+                    dcmline = details.Where(a => a.PODetailTypeSys == "Purchase").Sum(a => a.Quantity * a.Cost);
                 }
 
                 decimal dcmcreditline = 0.00M;
-                if (lij.Where(a => a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit").Any())
+                if (details.Where(a => a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit").Any())
                 {
-                    dcmcreditline = lij.Where(a => a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit").Sum(a => a.Quantity * a.Cost);
+                    dcmcreditline = details.Where(a => a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit").Sum(a => a.Quantity * a.Cost);
                 }
 
                 decimal dcmTaxableLine = 0.00M;
-                if (lij.Where(a => a.PODetailTypeSys == "Purchase" && !a.TaxExempt).Any())
+                if (details.Where(a => a.PODetailTypeSys == "Purchase" && !a.TaxExempt).Any())
                 {
-                    dcmTaxableLine = lij.Where(a => a.PODetailTypeSys == "Purchase" && !a.TaxExempt).Sum(a => a.Quantity * a.Cost);
+                    dcmTaxableLine = details.Where(a => a.PODetailTypeSys == "Purchase" && !a.TaxExempt).Sum(a => a.Quantity * a.Cost);
                 }
 
                 decimal dcmTaxableCreditLine = 0.00M;
-                if (lij.Where(a => (a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit") && !a.TaxExempt).Any())
+                if (details.Where(a => (a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit") && !a.TaxExempt).Any())
                 {
-                    dcmTaxableCreditLine = lij.Where(a => (a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit") && !a.TaxExempt).Sum(a => a.Quantity * a.Cost);
+                    dcmTaxableCreditLine = details.Where(a => (a.PODetailTypeSys == "Return" || a.PODetailTypeSys == "Credit") && !a.TaxExempt).Sum(a => a.Quantity * a.Cost);
                 }
 
-                if (lij.Where(a => a.PODetailTypeSys == "Freight").Any())
+                if (details.Where(a => a.PODetailTypeSys == "Freight").Any())
                 {
-                    freight = lij.Where(a => a.PODetailTypeSys == "Freight").Sum(a => a.Quantity * a.Cost);
+                    freight = details.Where(a => a.PODetailTypeSys == "Freight").Sum(a => a.Quantity * a.Cost);
                     freight = r.POHeaderTypeSys == "Purchase Return" ? freight * decimal.MinusOne : freight;
                 }
 
-                subtotal = (decimal)(dcmline - dcmcreditline);
-                tax = (decimal)(TaxExempt == false ? (dcmTaxableLine - dcmTaxableCreditLine) : 0) * (TaxRate ?? 0) / 100;
+                subtotal = dcmline - dcmcreditline;
+                tax = (TaxExempt == false ? (dcmTaxableLine - dcmTaxableCreditLine) : 0) * (TaxRate ?? 0) / 100;
 
                 finalTotal = subtotal + tax + freight;
 

@@ -55,7 +55,7 @@ namespace Talrenia.Accounting.Helpers
 
             // Returns and credits are grouped together; when there are none, FirstOrDefault gives
             // 0, so the subtotal is just the sales amount.
-            var QueryDReternBase = queryDReturn.GroupBy(s => s.ARHeaderID)
+            var QueryDReturnBase = queryDReturn.GroupBy(s => s.ARHeaderID)
                                                .Select(g => g.Sum(a => a.Quantity * a.DiscountedPrice))
                                                .FirstOrDefault();
 
@@ -78,7 +78,7 @@ namespace Talrenia.Accounting.Helpers
                                               )
                                      .FirstOrDefault();
 
-            DocSubtotal = QueryDetailBase - QueryDReternBase;
+            DocSubtotal = QueryDetailBase - QueryDReturnBase;
             // Tax is a percentage, so net taxable 250.00 at rate 8.25 gives 250.00 * 8.25 / 100 =
             // 20.625, rounded to 20.63; a tax-exempt header yields 0 whatever the line flags say.
             DocTaxTotal = Math.Round(ar.TaxExempt ? 0.00M : ((QueryTaxBase - QueryTaxReturnBase) * (TaxRate ?? 0.00M)) / 100, 2);

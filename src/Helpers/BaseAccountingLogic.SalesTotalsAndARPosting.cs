@@ -24,8 +24,6 @@ namespace Talrenia.Accounting.Helpers
         public virtual decimal GetOpenSalesOrders(TKey CompanyID)
         {
             // Gets the sales orders that are not complete yet.
-            var ret = default(decimal);
-
             var so = from s in db.SOHeader
                      where (s.SOHeaderStatusSys == "Accepted" || s.SOHeaderStatusSys == "Partial")
                      && s.BillToCompanyID.Equals(CompanyID)
@@ -40,14 +38,11 @@ namespace Talrenia.Accounting.Helpers
             var totalReturn = totSo.Where(s => s.SOHeaderTypeSys == "Sales Return").Sum(s => s.SOTotal - s.ARTotal);
 
             // Returns reduce the open amount. Types other than these two strings are ignored.
-            ret = total - totalReturn;
-            return ret;
+            return total - totalReturn;
         }
 
         public virtual decimal GetYTDSales(TKey CompanyID)
         {
-            var ret = default(decimal);
-
             // Both bounds use the server's local clock. The upper bound is midnight on 31
             // December, so a date stored with a later time that day is not counted.
             DateTime FirstOfYear = new DateTime(DateTime.Now.Year, 1, 1);
@@ -65,8 +60,7 @@ namespace Talrenia.Accounting.Helpers
                        && a.InvoiceDate >= FirstOfYear
                        && a.InvoiceDate <= LastOfYear).Sum(a => a.TotalAmount);
 
-            ret = total - totalReturn;
-            return ret;
+            return total - totalReturn;
         }
 
         /// <summary>
@@ -85,17 +79,17 @@ namespace Talrenia.Accounting.Helpers
 
             ARHeaderTypeSys = ARHeader.ARHeaderTypeSys;
 
-            var ARDetailList = db.ARDetail.Where(d => d.ARHeaderID.Equals(ARHeaderID)).ToList(); ;
+            var ARDetailList = db.ARDetail.Where(d => d.ARHeaderID.Equals(ARHeaderID)).ToList();
             // ToList never returns null, so an invoice with no detail lines continues with all
             // distribution totals at zero.
             if (ARDetailList == null)
                 return "Invoice detail was not found.";
 
-            var o = db.ApplicationDefault.Select(g => g).FirstOrDefault();
-            if (o == null)
+            var defaults = db.ApplicationDefault.FirstOrDefault();
+            if (defaults == null)
                 return "GL Default Accounts are not setup.";
 
-            if (!o.PostToGL)
+            if (!defaults.PostToGL)
                 return "Posted";
 
             // Freight lines are left out here because their cost posts on its own line below.
@@ -111,8 +105,7 @@ namespace Talrenia.Accounting.Helpers
             if (DistributionTotal != decimal.Zero)
             {
                 var iWrap = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                var i = iWrap.GLDetail;
-                i.GLAccountID = o.InventoryGLAccountID.GetValueOrDefault();
+                iWrap.GLDetail.GLAccountID = defaults.InventoryGLAccountID.GetValueOrDefault();
                 // An invoice and a voided credit memo post the same way; a credit memo and a
                 // voided invoice post the opposite way.
                 if ((ARHeaderTypeSys == "Invoice" && !Void) || (ARHeaderTypeSys == "Credit Memo" && Void))
@@ -126,8 +119,7 @@ namespace Talrenia.Accounting.Helpers
             if (RevenueDistributionTotal != decimal.Zero)
             {
                 var iWrap = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                var i = iWrap.GLDetail;
-                i.GLAccountID = o.RevenueGLAccountID.GetValueOrDefault();
+                iWrap.GLDetail.GLAccountID = defaults.RevenueGLAccountID.GetValueOrDefault();
                 if ((ARHeaderTypeSys == "Invoice" && !Void) || (ARHeaderTypeSys == "Credit Memo" && Void))
                     iWrap.Credit = System.Math.Abs(RevenueDistributionTotal);
                 else
@@ -138,8 +130,7 @@ namespace Talrenia.Accounting.Helpers
             if (ARHeader.TaxTotal != decimal.Zero)
             {
                 var iWrap = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                var i = iWrap.GLDetail;
-                i.GLAccountID = o.SalesTaxPayableGLAccountID.GetValueOrDefault();
+                iWrap.GLDetail.GLAccountID = defaults.SalesTaxPayableGLAccountID.GetValueOrDefault();
                 if ((ARHeaderTypeSys == "Invoice" && !Void) || (ARHeaderTypeSys == "Credit Memo" && Void))
                     iWrap.Credit = System.Math.Abs(ARHeader.TaxTotal);
                 else
@@ -150,8 +141,7 @@ namespace Talrenia.Accounting.Helpers
             if (FreightDistributionTotal != decimal.Zero)
             {
                 var iWrap = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                var i = iWrap.GLDetail;
-                i.GLAccountID = o.CustomerShippingGLAccountID.GetValueOrDefault();
+                iWrap.GLDetail.GLAccountID = defaults.CustomerShippingGLAccountID.GetValueOrDefault();
                 if ((ARHeaderTypeSys == "Invoice" && !Void) || (ARHeaderTypeSys == "Credit Memo" && Void))
                     iWrap.Credit = FreightDistributionTotal;
                 else
@@ -164,8 +154,7 @@ namespace Talrenia.Accounting.Helpers
             if (ARHeader.TotalAmount != decimal.Zero)
             {
                 var iWrap = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                var i = iWrap.GLDetail;
-                i.GLAccountID = o.ARGLAccountID.GetValueOrDefault();
+                iWrap.GLDetail.GLAccountID = defaults.ARGLAccountID.GetValueOrDefault();
                 if ((ARHeaderTypeSys == "Invoice" && !Void) || (ARHeaderTypeSys == "Credit Memo" && Void))
                     iWrap.Debit = System.Math.Abs(ARHeader.TotalAmount);
                 else
@@ -178,8 +167,7 @@ namespace Talrenia.Accounting.Helpers
             if ((DistributionTotal + FreightDistributionTotal) != decimal.Zero)
             {
                 var iWrap = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                var i = iWrap.GLDetail;
-                i.GLAccountID = o.COGSGLAccountID.GetValueOrDefault();
+                iWrap.GLDetail.GLAccountID = defaults.COGSGLAccountID.GetValueOrDefault();
                 if ((ARHeaderTypeSys == "Invoice" && !Void) || (ARHeaderTypeSys == "Credit Memo" && Void))
                     iWrap.Debit = DistributionTotal + FreightDistributionTotal;
                 else

@@ -32,9 +32,9 @@ namespace Talrenia.Accounting.Helpers
                 // transaction.
                 foreach (var detail in ShipmentDetail)
                 {
-                    var solines = db.SODetail.Where(a => a.IDSODetail.Equals(detail.RecordID)).FirstOrDefault();
+                    var soLine = db.SODetail.Where(a => a.IDSODetail.Equals(detail.RecordID)).FirstOrDefault();
 
-                    if (solines == null)
+                    if (soLine == null)
                     {
                         result = "Failure: Sales Order Detail not found.";
                         return result;
@@ -49,7 +49,7 @@ namespace Talrenia.Accounting.Helpers
 
                         if (itemMaster.Stocking)
                         {
-                            var itemLocation = db.ItemLocation.Where(a => a.IDItemLocation.Equals((object)detail.ItemLocationID)).FirstOrDefault();
+                            var itemLocation = db.ItemLocation.Where(a => a.IDItemLocation.Equals(detail.ItemLocationID)).FirstOrDefault();
 
                             // A stocking item whose location is not found is skipped silently, and
                             // its cost is left out of ARCog.
@@ -66,7 +66,7 @@ namespace Talrenia.Accounting.Helpers
                                     }
 
                                     
-                                    var serial = db.ItemLotSerial.Where(a => a.IDItemLotSerial.Equals((object)detail.ItemLotSerialID)).FirstOrDefault();
+                                    var serial = db.ItemLotSerial.Where(a => a.IDItemLotSerial.Equals(detail.ItemLotSerialID)).FirstOrDefault();
 
                                     if (serial == null)
                                     {
@@ -76,22 +76,22 @@ namespace Talrenia.Accounting.Helpers
                                     // The lot/serial count moves the same way as the location
                                     // count below. Line types other than Sale, Freight or Return
                                     // leave both unchanged.
-                                    if (solines.SODetailTypeSys == "Sale" || solines.SODetailTypeSys == "Freight")
+                                    if (soLine.SODetailTypeSys == "Sale" || soLine.SODetailTypeSys == "Freight")
                                     {
                                         serial.Quantity = serial.Quantity - detail.Quantity;
                                     }
-                                    else if (solines.SODetailTypeSys == "Return")
+                                    else if (soLine.SODetailTypeSys == "Return")
                                     {
                                         serial.Quantity = serial.Quantity + detail.Quantity;
                                     }
                                 }
 
 
-                                if (solines.SODetailTypeSys == "Sale" || solines.SODetailTypeSys == "Freight")
+                                if (soLine.SODetailTypeSys == "Sale" || soLine.SODetailTypeSys == "Freight")
                                 {
                                     itemLocation.Quantity = itemLocation.Quantity - detail.Quantity;
                                 }
-                                else if (solines.SODetailTypeSys == "Return")
+                                else if (soLine.SODetailTypeSys == "Return")
                                 {
                                     itemLocation.Quantity = itemLocation.Quantity + detail.Quantity;
                                 }
@@ -103,14 +103,14 @@ namespace Talrenia.Accounting.Helpers
                                 // Any header type other than "Sales Order" is logged as "SR".
                                 transaction.ItemTransactionTypeSys = soheader.SOHeaderTypeSys == "Sales Order" ? "SO" : "SR";
                                 transaction.TransactionCost = itemMaster.AverageCost;
-                                if (solines.SODetailTypeSys == "Sale" || solines.SODetailTypeSys == "Freight")
+                                if (soLine.SODetailTypeSys == "Sale" || soLine.SODetailTypeSys == "Freight")
                                 {
                                     // Forced negative whatever sign the caller sends, so an
                                     // outgoing line always reduces stock in the log. A return
                                     // keeps the caller's sign as given.
                                     transaction.Quantity = Math.Abs(detail.Quantity) * -1;
                                 }
-                                else if (solines.SODetailTypeSys == "Return")
+                                else if (soLine.SODetailTypeSys == "Return")
                                 {
                                     transaction.Quantity = detail.Quantity;
                                 }
@@ -139,11 +139,11 @@ namespace Talrenia.Accounting.Helpers
                             transaction.ItemLocationID = null;
                             transaction.ItemTransactionTypeSys = soheader.SOHeaderTypeSys == "Sales Order" ? "SO" : "SR";
                             transaction.TransactionCost = itemMaster.AverageCost;
-                            if (solines.SODetailTypeSys == "Sale" || solines.SODetailTypeSys == "Freight")
+                            if (soLine.SODetailTypeSys == "Sale" || soLine.SODetailTypeSys == "Freight")
                             {
                                 transaction.Quantity = Math.Abs(detail.Quantity) * -1;
                             }
-                            else if (solines.SODetailTypeSys == "Return")
+                            else if (soLine.SODetailTypeSys == "Return")
                             {
                                 transaction.Quantity = detail.Quantity;
                             }
@@ -168,7 +168,7 @@ namespace Talrenia.Accounting.Helpers
                 // in PostGL does not undo them.
                 db.SaveChanges();
 
-                var config = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+                var config = db.ApplicationDefault.FirstOrDefault();
 
                 // Ledger posting happens only when a defaults row exists and has PostToGL set.
                 if(config != null && config.PostToGL)
@@ -178,22 +178,22 @@ namespace Talrenia.Accounting.Helpers
                     if(ARCog != decimal.Zero)
                     {
                         var GLList = new List<GLDetailViewModelWrapper<TKey>>();
-                        var GLItem1 = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                        var inventoryLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
                         // An unset account ID falls back to the default TKey value instead of
                         // stopping the posting.
-                        GLItem1.GLDetail.GLAccountID = config.InventoryGLAccountID.GetValueOrDefault();
+                        inventoryLine.GLDetail.GLAccountID = config.InventoryGLAccountID.GetValueOrDefault();
                         // A net sale (negative ARCog) credits inventory and debits clearing; a
                         // net return debits inventory and credits clearing, both at the positive
                         // amount.
-                        if (ARCog < 0) GLItem1.Credit = -ARCog; else GLItem1.Debit = ARCog;
-                        GLList.Add(GLItem1);
+                        if (ARCog < 0) inventoryLine.Credit = -ARCog; else inventoryLine.Debit = ARCog;
+                        GLList.Add(inventoryLine);
 
-                        var GLItem2 = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                        GLItem2.GLDetail.GLAccountID = config.InventoryClearingGLAccountID.GetValueOrDefault();
-                        if (ARCog < 0) GLItem2.Debit = -ARCog; else GLItem2.Credit = ARCog;
-                        GLList.Add(GLItem2);
+                        var clearingLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                        clearingLine.GLDetail.GLAccountID = config.InventoryClearingGLAccountID.GetValueOrDefault();
+                        if (ARCog < 0) clearingLine.Debit = -ARCog; else clearingLine.Credit = ARCog;
+                        GLList.Add(clearingLine);
 
-                        var comment = $"Sales Order Shipment {soheader.IDSOHeader.ToString()}";
+                        var comment = $"Sales Order Shipment {soheader.IDSOHeader}";
                         // Posted at the current local time, not at the details' TransactionDate.
                         PostGL(DateTime.Now, "SOHeader", soheader.IDSOHeader, comment, GLList);
                     }

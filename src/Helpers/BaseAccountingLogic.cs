@@ -36,7 +36,7 @@ namespace Talrenia.Accounting.Helpers
             var arDetail = db.ARDetail.Where(d => d.ARHeaderID.Equals(ARHeaderID)).ToList();
             if (arDetail.Count == 0) return "Invoice detail was not found.";
 
-            var sysValues = db.ApplicationDefault.Select(g => g).FirstOrDefault();
+            var sysValues = db.ApplicationDefault.FirstOrDefault();
             if (sysValues == null) return "GL Default Accounts are not setup.";
 
             // Cost side, priced at unit cost, so it can differ from the selling amounts. It feeds
@@ -97,9 +97,6 @@ namespace Talrenia.Accounting.Helpers
             if (amount != 0)
             {
                 var vm = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                // Replaces the detail the wrapper was built with; only the account set below is
-                // carried into the posting.
-                vm.GLDetail = db.GLDetail.New();
                 vm.GLDetail.GLAccountID = sysValues.COGSGLAccountID.GetValueOrDefault();
                 if ((invoiceType == "Invoice" && !Void) || (invoiceType == "Credit Memo" && Void)) { vm.Debit = amount; } else { vm.Credit = amount; }
                 glDetail.Add(vm);
@@ -125,7 +122,6 @@ namespace Talrenia.Accounting.Helpers
         public async virtual Task<GLAccountNumberValidResult> GLAccountNumberValid(string accountNumber)
         {
             var result = new GLAccountNumberValidResult();
-            result.IsValid = true;
 
             var glaccount = await db.GLAccount.FirstOrDefaultAsync(c => c.AccountNumber.ToString() == accountNumber);
             if (glaccount != null)
@@ -150,10 +146,8 @@ namespace Talrenia.Accounting.Helpers
         {
             var result = "";
 
-            // The names are swapped, but the comparison is symmetric, so the balance test still
-            // holds.
-            var sumDebits = glDetail.Sum(d => d.Credit);
-            var sumCredits = glDetail.Sum(d => d.Debit);
+            var sumDebits = glDetail.Sum(d => d.Debit);
+            var sumCredits = glDetail.Sum(d => d.Credit);
 
             if (sumDebits == sumCredits)
             {
