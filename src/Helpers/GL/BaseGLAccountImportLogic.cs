@@ -46,7 +46,7 @@ namespace Talrenia.Accounting.Helpers.GL
                     NPOI.XSSF.UserModel.XSSFWorkbook workBook = new NPOI.XSSF.UserModel.XSSFWorkbook(reader.BaseStream, false);
                     var sheet = workBook.GetSheetAt(0);
                     int worksheetLastRow = sheet.LastRowNum;
-                    int firstRow = 1; //change this if the uploaded excel file doesn't have merged cells in the header
+                    int rowIndex = 1; //change this if the uploaded excel file doesn't have merged cells in the header
                     int rowsImported = 0;
                     int rejectedRowsCount = 0;
 
@@ -61,11 +61,11 @@ namespace Talrenia.Accounting.Helpers.GL
 
                     var rowsToImport = new List<GLAccountRow>();
 
-                    while (firstRow <= worksheetLastRow)
+                    while (rowIndex <= worksheetLastRow)
                     {
                         try
                         {
-                            var row = sheet.GetRow(firstRow);
+                            var row = sheet.GetRow(rowIndex);
 
                             if (row != null)
                             {
@@ -81,7 +81,7 @@ namespace Talrenia.Accounting.Helpers.GL
                                 newRow.Active = ParseBool(row, 6);
                                 newRow.BudgetAmount = ParseDecimal(row, 7).GetValueOrDefault();
                                 //NPOI starts at row 0 for first row   and +1 for the header row
-                                newRow.RowNumber = firstRow;
+                                newRow.RowNumber = rowIndex;
 
                                 var sysCompare = "";
                                 var codeCompare = "";
@@ -103,18 +103,18 @@ namespace Talrenia.Accounting.Helpers.GL
                                 // This is a deferred query. It runs against the database again
                                 // each time Any or Where is called on it below. A category is only
                                 // valid if it belongs to the matched subcategory.
-                                var oSys = db.CodeGLSubcategory
+                                var subcategoryCategories = db.CodeGLSubcategory
                                     .Where(p => p.Code == codeCompare)
                                     .Select(p => new { p.GLCategorySys });
 
                                 if (newRow.AccountNumber != 0
                                     && !string.IsNullOrWhiteSpace(newRow.Description)
                                     && db.CodeGLSubcategory.Any(p => p.Code == codeCompare)
-                                    && oSys.Any(p => p.GLCategorySys.ToUpper() == sysCompare))
+                                    && subcategoryCategories.Any(p => p.GLCategorySys.ToUpper() == sysCompare))
                                 {
                                     // Replaces the typed category with the stored spelling, so the
-                                    // sysGL.Contains check during saving matches it exactly.
-                                    newRow.GLCategorySys = oSys.Where(p => p.GLCategorySys.ToUpper() == sysCompare).Select(p => p.GLCategorySys).FirstOrDefault();
+                                    // categories.Contains check during saving matches it exactly.
+                                    newRow.GLCategorySys = subcategoryCategories.Where(p => p.GLCategorySys.ToUpper() == sysCompare).Select(p => p.GLCategorySys).FirstOrDefault();
                                     // The matched code is kept the same way, so the save looks up
                                     // the code that passed validation.
                                     newRow.GLSubcategoryCode = codeCompare;
@@ -127,7 +127,7 @@ namespace Talrenia.Accounting.Helpers.GL
                                     // several problems at once.
                                     if (!db.CodeGLSubcategory.Any(p => p.Code == codeCompare) || string.IsNullOrWhiteSpace(newRow.GLSubcategoryCode)) errors += " Enter a valid Subcategory Code. ";
                                     if (newRow.AccountNumber == 0) errors += " A Numeric value for Account Number is required. ";
-                                    if (string.IsNullOrWhiteSpace(newRow.GLCategorySys) || !oSys.Any(p => p.GLCategorySys.ToUpper() == sysCompare))
+                                    if (string.IsNullOrWhiteSpace(newRow.GLCategorySys) || !subcategoryCategories.Any(p => p.GLCategorySys.ToUpper() == sysCompare))
                                     {
                                         errors += " Enter a valid Category Sys Value. ";
                                     }
@@ -135,13 +135,13 @@ namespace Talrenia.Accounting.Helpers.GL
                                     if (string.IsNullOrWhiteSpace(newRow.Description)) errors += " Description is Required. ";
                                     // Converts the zero-based NPOI index to the line number the
                                     // user sees. Row index 4 is reported as line 5.
-                                    res.Add("Error-Line" + (firstRow + 1), errors);
+                                    res.Add("Error-Line" + (rowIndex + 1), errors);
                                     rejectedRowsCount += 1;
                                 }
 
                             }
 
-                            firstRow++;// Please do not remove this line - if there is an error in the import we need this counter to increment or it will be stuck in a loop
+                            rowIndex++;// Please do not remove this line - if there is an error in the import we need this counter to increment or it will be stuck in a loop
                         }
                         catch (Exception ex)
                         {
@@ -149,27 +149,27 @@ namespace Talrenia.Accounting.Helpers.GL
                             // Pre-incrementing does two jobs here: it moves the loop past the
                             // failing row and turns the zero-based index into the sheet's line
                             // number. Rows that fail here are not added to rejectedRowsCount.
-                            res.Add("Error-Line" + ++firstRow, message);
+                            res.Add("Error-Line" + ++rowIndex, message);
                         }
                     }
 
                     // Existing numbers are loaded once before the loop. Duplicates are then found
                     // in memory, not by a query per row.
-                    var glaList = db.GLAccount.Select(i => i.AccountNumber).ToList();
-                    var sysGL = db.SysGLCategory.Select(i => i.SysValue).ToList();
+                    var accountNumbers = db.GLAccount.Select(i => i.AccountNumber).ToList();
+                    var categories = db.SysGLCategory.Select(i => i.SysValue).ToList();
                     foreach (var i in rowsToImport)
                     {
                         IGLAccount<TKey> glaccount = null;
                         try
                         {
-                            if (!glaList.Contains(i.AccountNumber))
+                            if (!accountNumbers.Contains(i.AccountNumber))
                             {
                                 glaccount = db.GLAccount.New();
                                 glaccount.AccountNumber = i.AccountNumber;
                                 glaccount.Segment1 = i.Segment1;
                                 glaccount.Segment2 = i.Segment2;
                                 glaccount.Description = i.Description;
-                                glaccount.GLCategorySys = !string.IsNullOrWhiteSpace(i.GLCategorySys) && sysGL.Contains(i.GLCategorySys) ? i.GLCategorySys : null;
+                                glaccount.GLCategorySys = !string.IsNullOrWhiteSpace(i.GLCategorySys) && categories.Contains(i.GLCategorySys) ? i.GLCategorySys : null;
                                 // This uses the code matched during validation, and also accepts
                                 // a match on Description. If nothing matches, reading Code throws,
                                 // the general catch below takes it, and the row is rejected.
@@ -183,7 +183,7 @@ namespace Talrenia.Accounting.Helpers.GL
                                 // Adding the new number stops a repeated account number later in
                                 // the same file from being inserted twice. Those rows are reported
                                 // as "Account already exists".
-                                glaList.Add(i.AccountNumber);
+                                accountNumbers.Add(i.AccountNumber);
                                 rowsImported += 1;
                                 // Detaching keeps the change tracker from growing with every
                                 // imported row.

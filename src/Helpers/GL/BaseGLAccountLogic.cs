@@ -48,11 +48,11 @@ namespace Talrenia.Accounting.Helpers.GL
 
             // The entity is created by the set's New helper, then every matching property is
             // copied from the view model by reflection.
-            var accountFrom = db.GLAccount.New();
-            Reflection.ReflectionCopy(vm, accountFrom);
-            db.GLAccount.Add(accountFrom);
+            var account = db.GLAccount.New();
+            Reflection.ReflectionCopy(vm, account);
+            db.GLAccount.Add(account);
             await db.SaveChangesAsync();
-            return accountFrom.IDGLAccount;
+            return account.IDGLAccount;
         }
 
         public virtual async Task<ViewModels.IGLAccountViewModel<TKey>?> GetGLAccount<GLAccountViewModel>(TKey id)
@@ -102,8 +102,8 @@ namespace Talrenia.Accounting.Helpers.GL
 
             // An account with any ledger detail lines cannot be removed, so the detail check runs
             // before Remove and nothing is deleted when it returns "DETAILS".
-            var tieneMovimientos = db.GLDetail.Any(d => d.GLAccountID.Equals(id));
-            if (tieneMovimientos)
+            var hasDetails = db.GLDetail.Any(d => d.GLAccountID.Equals(id));
+            if (hasDetails)
                 return "DETAILS";
 
             db.GLAccount.Remove(account);

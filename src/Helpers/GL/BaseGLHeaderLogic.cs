@@ -60,7 +60,7 @@ namespace Talrenia.Accounting.Helpers.GL
         {
             var post = PostReverse == "POST";
             var reverse = PostReverse == "REVERSE";
-            var balanceCheckok = false;
+            var isBalanced = false;
             var hasDetailCheck = false;
             if (post)
             {
@@ -68,10 +68,10 @@ namespace Talrenia.Accounting.Helpers.GL
                 hasDetailCheck = details.Count() >= 2;
                 var creditTotal = details.Where(a => a.GLDetailTypeSys == "Credit").Select(a => a.Amount).Sum();
                 var debitTotal = details.Where(a => a.GLDetailTypeSys == "Debit").Select(a => a.Amount).Sum();
-                balanceCheckok = creditTotal != 0 && debitTotal != 0 && creditTotal == debitTotal;
+                isBalanced = creditTotal != 0 && debitTotal != 0 && creditTotal == debitTotal;
 
                 if (!hasDetailCheck) return null;
-                if (hasDetailCheck && !balanceCheckok) return null;
+                if (hasDetailCheck && !isBalanced) return null;
             }
 
             TKey ReverseHeaderID = vm.IDGLHeader;

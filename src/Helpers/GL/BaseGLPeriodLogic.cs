@@ -128,30 +128,30 @@ public abstract class BaseGLPeriodLogic<TKey> where TKey : struct, IEquatable<TK
 		var result = "";
 
 		// The period with the latest end date picks the fiscal year that gets copied forward.
-		var fiscalYear = await db.GLPeriod.OrderByDescending(o => o.EndDate).FirstOrDefaultAsync();
+		var latestPeriod = await db.GLPeriod.OrderByDescending(o => o.EndDate).FirstOrDefaultAsync();
 
-		if (fiscalYear == null || fiscalYear.FiscalYear == null || fiscalYear.StartDate == null) return "NOTFOUND";
+		if (latestPeriod == null || latestPeriod.FiscalYear == null || latestPeriod.StartDate == null) return "NOTFOUND";
 
-		var startDate = fiscalYear.StartDate.Value.AddYears(1);
+		var startDate = latestPeriod.StartDate.Value.AddYears(1);
 
 		// Stops when the latest period already ends a year or more past that period's start, since
 		// shifting its year by one would then overlap.
-		if (fiscalYear.EndDate >= startDate) return "ERROR";
+		if (latestPeriod.EndDate >= startDate) return "ERROR";
 
-		var periods = await db.GLPeriod.Where(w => w.FiscalYear == fiscalYear.FiscalYear).OrderBy(o => o.EndDate).ToListAsync();
+		var periods = await db.GLPeriod.Where(w => w.FiscalYear == latestPeriod.FiscalYear).OrderBy(o => o.EndDate).ToListAsync();
 
 		if (periods == null || periods.Count < 1) return result;
 
 		// A numeric label is moved on by one, so a year from July 2024 to June 2025 labelled
 		// "2025" becomes "2026". Any other label falls back to the earliest period's end year plus
 		// one; for example, a first period ending in 2023 gives "2024".
-		int actualYear = int.TryParse(fiscalYear.FiscalYear, out var label) ? label + 1 : periods.FirstOrDefault().EndDate.Value.Year + 1;
+		int nextYear = int.TryParse(latestPeriod.FiscalYear, out var label) ? label + 1 : periods.FirstOrDefault().EndDate.Value.Year + 1;
 
 		foreach (var period in periods)
 		{
 			var add = db.GLPeriod.New();
 
-			add.FiscalYear = actualYear.ToString();
+			add.FiscalYear = nextYear.ToString();
 			add.FiscalPeriod = period.FiscalPeriod;
 			add.Description = period.Description;
 			add.StartDate = period.StartDate?.AddYears(1);

@@ -154,9 +154,9 @@ namespace Talrenia.Accounting.Helpers.Inventory
                     {
 
                         //Build Code Tables
-                        var icodes = db.CodeItemGroup.ToList();
-                        var itcodes = db.CodeItemType.ToList();
-                        var uomcodes = db.CodeUnitOfMeasure.ToList();
+                        var itemGroups = db.CodeItemGroup.ToList();
+                        var itemTypes = db.CodeItemType.ToList();
+                        var unitsOfMeasure = db.CodeUnitOfMeasure.ToList();
 
                         List<string> distinctCategories = validEntries.Where(a => !string.IsNullOrWhiteSpace(a.ItemGroupCode)).Select(a => a.ItemGroupCode).Distinct().ToList();
                         List<string> distinctItemtypes = validEntries.Where(a => !string.IsNullOrWhiteSpace(a.ItemTypeCode)).Select(a => a.ItemTypeCode).Distinct().ToList();
@@ -166,42 +166,42 @@ namespace Talrenia.Accounting.Helpers.Inventory
                         // Description, so users may type either; only values matching neither
                         // become new codes. The comparison is the default ordinal, case-sensitive
                         // string equality.
-                        var newCategories = distinctCategories.Except(icodes.Select(a => a.Code).Union(icodes.Select(a => a.Description)));
-                        var newItemtypes = distinctItemtypes.Except(itcodes.Select(a => a.Code).Union(itcodes.Select(a => a.Description)));
-                        var newUnits = distinctUnits.Except(uomcodes.Select(a => a.Code).Union(uomcodes.Select(a => a.Description)));
+                        var newCategories = distinctCategories.Except(itemGroups.Select(a => a.Code).Union(itemGroups.Select(a => a.Description)));
+                        var newItemtypes = distinctItemtypes.Except(itemTypes.Select(a => a.Code).Union(itemTypes.Select(a => a.Description)));
+                        var newUnits = distinctUnits.Except(unitsOfMeasure.Select(a => a.Code).Union(unitsOfMeasure.Select(a => a.Description)));
 
                         // New codes are numbered after the current highest Sequence, e.g. existing
                         // max 7 gives new codes 8, 9, ...; an empty table starts at 1.
-                        int catOrder = icodes.Count > 0 ? icodes.Max(a => a.Sequence) : 0;
+                        int catOrder = itemGroups.Count > 0 ? itemGroups.Max(a => a.Sequence) : 0;
 
                         foreach (var cName in newCategories)
                         {
-                            var catcode = db.CodeItemGroup.New();
-                            catcode.Code = cName;
-                            catcode.Description = cName;
-                            catcode.Active = true;
-                            catcode.Sequence = ++catOrder;
-                            db.CodeItemGroup.Add(catcode);
+                            var itemGroup = db.CodeItemGroup.New();
+                            itemGroup.Code = cName;
+                            itemGroup.Description = cName;
+                            itemGroup.Active = true;
+                            itemGroup.Sequence = ++catOrder;
+                            db.CodeItemGroup.Add(itemGroup);
                         }
-                        int typOrder = itcodes.Count > 0 ? itcodes.Max(a => a.Sequence) : 0;
+                        int typOrder = itemTypes.Count > 0 ? itemTypes.Max(a => a.Sequence) : 0;
                         foreach (var iName in newItemtypes)
                         {
-                            var ictype = db.CodeItemType.New();
-                            ictype.Code = iName;
-                            ictype.Description = iName;
-                            ictype.Active = true;
-                            ictype.Sequence = ++typOrder;
-                            db.CodeItemType.Add(ictype);
+                            var itemType = db.CodeItemType.New();
+                            itemType.Code = iName;
+                            itemType.Description = iName;
+                            itemType.Active = true;
+                            itemType.Sequence = ++typOrder;
+                            db.CodeItemType.Add(itemType);
                         }
-                        int uomOrder = uomcodes.Count > 0 ? uomcodes.Max(a => a.Sequence) : 0;
+                        int uomOrder = unitsOfMeasure.Count > 0 ? unitsOfMeasure.Max(a => a.Sequence) : 0;
                         foreach (var iName in newUnits)
                         {
-                            var uomtype = db.CodeUnitOfMeasure.New();
-                            uomtype.Code = iName;
-                            uomtype.Description = iName;
-                            uomtype.Active = true;
-                            uomtype.Sequence = ++uomOrder;
-                            db.CodeUnitOfMeasure.Add(uomtype);
+                            var unitOfMeasure = db.CodeUnitOfMeasure.New();
+                            unitOfMeasure.Code = iName;
+                            unitOfMeasure.Description = iName;
+                            unitOfMeasure.Active = true;
+                            unitOfMeasure.Sequence = ++uomOrder;
+                            db.CodeUnitOfMeasure.Add(unitOfMeasure);
                         }
 
                         // The new codes must be saved before items are inserted, because the item
@@ -218,41 +218,41 @@ namespace Talrenia.Accounting.Helpers.Inventory
                     List<string> existingLotSerialTypeSys = db.SysLotSerialType.Select(i => i.SysValue).ToList();
                     foreach (var entry in validEntries)
                     {
-                        IItemMaster<TKey> newline = null;
+                        IItemMaster<TKey> newItem = null;
 
                         try
                         {
                             if (!existingItemNumbers.Contains(entry.ItemNumber))
                             {
-                                newline = db.ItemMaster.New();
-                                newline.ItemNumber = entry.ItemNumber;
-                                newline.ItemDescription = entry.ItemDescription;
-                                newline.StandardCost = entry.StandardCost;
-                                newline.AverageCost = entry.AverageCost;
-                                newline.LastCost = entry.LastCost;
-                                newline.StandardPrice = entry.StandardPrice;
+                                newItem = db.ItemMaster.New();
+                                newItem.ItemNumber = entry.ItemNumber;
+                                newItem.ItemDescription = entry.ItemDescription;
+                                newItem.StandardCost = entry.StandardCost;
+                                newItem.AverageCost = entry.AverageCost;
+                                newItem.LastCost = entry.LastCost;
+                                newItem.StandardPrice = entry.StandardPrice;
                                 // Maps a value given as either Code or Description to the stored
                                 // Code; this relies on the code tables having been filled above.
-                                newline.ItemGroupCode = !string.IsNullOrWhiteSpace(entry.ItemGroupCode) ? db.CodeItemGroup.Where(a => a.Code == entry.ItemGroupCode || a.Description == entry.ItemGroupCode).FirstOrDefault().Code : null;
-                                newline.Stocking = entry.Stocking;
-                                newline.Taxable = entry.Taxable;
-                                newline.FreightItem = entry.FreightItem;
-                                newline.Purchasable = entry.Purchasable;
-                                newline.Sellable = entry.Sellable;
-                                newline.ItemTypeCode = !string.IsNullOrWhiteSpace(entry.ItemTypeCode) ? db.CodeItemType.Where(a => a.Code == entry.ItemTypeCode || a.Description == entry.ItemTypeCode).FirstOrDefault().Code : null;
-                                newline.UnitOfMeasureCode = !string.IsNullOrWhiteSpace(entry.UnitOfMeasureCode) ? db.CodeUnitOfMeasure.Where(a => a.Code == entry.UnitOfMeasureCode || a.Description == entry.UnitOfMeasureCode).FirstOrDefault().Code : null;
-                                newline.UPC = entry.UPC;
-                                newline.Weight = entry.Weight;
-                                newline.DefaultSupplierCompanyID = entry.DefaultSupplierCompanyID;
-                                newline.SafetyStock = entry.SafetyStock;
-                                newline.ReorderQuantity = entry.ReorderQuantity;
+                                newItem.ItemGroupCode = !string.IsNullOrWhiteSpace(entry.ItemGroupCode) ? db.CodeItemGroup.Where(a => a.Code == entry.ItemGroupCode || a.Description == entry.ItemGroupCode).FirstOrDefault().Code : null;
+                                newItem.Stocking = entry.Stocking;
+                                newItem.Taxable = entry.Taxable;
+                                newItem.FreightItem = entry.FreightItem;
+                                newItem.Purchasable = entry.Purchasable;
+                                newItem.Sellable = entry.Sellable;
+                                newItem.ItemTypeCode = !string.IsNullOrWhiteSpace(entry.ItemTypeCode) ? db.CodeItemType.Where(a => a.Code == entry.ItemTypeCode || a.Description == entry.ItemTypeCode).FirstOrDefault().Code : null;
+                                newItem.UnitOfMeasureCode = !string.IsNullOrWhiteSpace(entry.UnitOfMeasureCode) ? db.CodeUnitOfMeasure.Where(a => a.Code == entry.UnitOfMeasureCode || a.Description == entry.UnitOfMeasureCode).FirstOrDefault().Code : null;
+                                newItem.UPC = entry.UPC;
+                                newItem.Weight = entry.Weight;
+                                newItem.DefaultSupplierCompanyID = entry.DefaultSupplierCompanyID;
+                                newItem.SafetyStock = entry.SafetyStock;
+                                newItem.ReorderQuantity = entry.ReorderQuantity;
                                 // Only a lot/serial type already present in SysLotSerialType is
                                 // kept; any other value is silently stored as null rather than
                                 // rejecting the row.
-                                newline.LotSerialTypeSys = !string.IsNullOrWhiteSpace(entry.LotSerialTypeSys) && existingLotSerialTypeSys.Contains(entry.LotSerialTypeSys) ? entry.LotSerialTypeSys : null;
-                                newline.AddDate = DateTime.Now;
+                                newItem.LotSerialTypeSys = !string.IsNullOrWhiteSpace(entry.LotSerialTypeSys) && existingLotSerialTypeSys.Contains(entry.LotSerialTypeSys) ? entry.LotSerialTypeSys : null;
+                                newItem.AddDate = DateTime.Now;
 
-                                db.ItemMaster.Add(newline);
+                                db.ItemMaster.Add(newItem);
                                 // Each item is saved on its own, so one failing row does not roll
                                 // back items already imported.
                                 db.SaveChanges();
@@ -262,7 +262,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
                                 // Detaching after a successful save keeps the change tracker from
                                 // growing with every row and stops a later SaveChanges from
                                 // touching this entity again.
-                                db.Entry(newline).State = EntityState.Detached;
+                                db.Entry(newItem).State = EntityState.Detached;
                             }
                             else
                             {
@@ -280,16 +280,16 @@ namespace Talrenia.Accounting.Helpers.Inventory
                             // Removing the failed entity from the context keeps it from being
                             // retried by the next row's SaveChanges, which would otherwise fail
                             // every later row too.
-                            if (newline != null) db.ItemMaster.Remove(newline);
-                            db.Entry(newline).State = EntityState.Detached;
+                            if (newItem != null) db.ItemMaster.Remove(newItem);
+                            db.Entry(newItem).State = EntityState.Detached;
                         }
                         catch (Exception ex)
                         {
                             var errorMsg = ex.Message;
                             result.Add("Error-Line" + (entry.RowNumber + 1).ToString(), errorMsg);
                             failCount++;
-                            if (newline != null) db.ItemMaster.Remove(newline);
-                            db.Entry(newline).State = EntityState.Detached;
+                            if (newItem != null) db.ItemMaster.Remove(newItem);
+                            db.Entry(newItem).State = EntityState.Detached;
                         }
                     }
 

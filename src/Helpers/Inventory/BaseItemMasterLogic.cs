@@ -90,8 +90,8 @@ namespace Talrenia.Accounting.Helpers.Inventory
             {
                 Reflection.ReflectionCopy(model, viewModel);
                 viewModel.OnPurchaseOrders = BaseAccountingLogic.GetItemOnPurchaseOrders(viewModel.IDItemMaster);
-                viewModel.OnSalesOrders = BaseAccountingLogic.GetItemOnSalesOrders(viewModel.IDItemMaster); ;
-                viewModel.OnHand = BaseAccountingLogic.GetItemOnHand(viewModel.IDItemMaster); ;
+                viewModel.OnSalesOrders = BaseAccountingLogic.GetItemOnSalesOrders(viewModel.IDItemMaster);
+                viewModel.OnHand = BaseAccountingLogic.GetItemOnHand(viewModel.IDItemMaster);
                 // A freight item is always shown as non-stocking, whatever the stored flag says.
                 if (viewModel.FreightItem)
                 {
@@ -131,12 +131,12 @@ namespace Talrenia.Accounting.Helpers.Inventory
         public virtual async Task<string> DeleteItemMaster(TKey id)
         {
             var record = await db.ItemMaster.Where(a => a.IDItemMaster.Equals(id)).FirstOrDefaultAsync();
-            var transaction = db.ItemTransaction.Any(e => e.ItemMasterID.Equals(id));
+            var hasTransactions = db.ItemTransaction.Any(e => e.ItemMasterID.Equals(id));
             if (record == null)
             {
                 return "NOTFOUND";
             }
-            if (transaction)
+            if (hasTransactions)
             {
                 return "EXISTS";
             }
@@ -211,7 +211,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
                 return "NOTFOUND";
             }
 
-            var hasQuantity = db.ItemLocation.Find(id).Quantity > 0;
+            var hasQuantity = record.Quantity > 0;
             var hasTransactions = db.ItemTransaction.Any(a => a.ItemLocationID.Equals(id));
             var hasDetails = db.ItemPhysicalDetail.Any(a => a.ItemLocationID.Equals(id));
             if (hasQuantity || hasTransactions || hasDetails)
@@ -467,7 +467,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
                 }
             }
 
-            return err ? false : true;
+            return !err;
         }
     }
 }

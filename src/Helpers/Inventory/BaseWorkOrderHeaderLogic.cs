@@ -74,11 +74,11 @@ namespace Talrenia.Accounting.Helpers.Inventory
         {
             WorkOrderHeaderViewModel? vm = new WorkOrderHeaderViewModel();
 
-            var dates = await db.WorkOrderHeader.Where(a => id.Equals(a.IDWorkOrderHeader)).FirstOrDefaultAsync();
-            if (dates != null)
+            var header = await db.WorkOrderHeader.Where(a => id.Equals(a.IDWorkOrderHeader)).FirstOrDefaultAsync();
+            if (header != null)
             {
-                Reflection.ReflectionCopy(dates, vm);
-                var item = db.ItemMaster.Find(dates.ItemMasterID);
+                Reflection.ReflectionCopy(header, vm);
+                var item = db.ItemMaster.Find(header.ItemMasterID);
                 if (item != null)
                 {
                     vm.ItemNumber = item.ItemNumber ?? "";
@@ -132,15 +132,15 @@ namespace Talrenia.Accounting.Helpers.Inventory
             }
             if (btnSave == "SaveComplete")
             {
-                IItemMaster<TKey> child = await db.ItemMaster.FindAsync(vm.ItemMasterID);
+                IItemMaster<TKey> finishedItem = await db.ItemMaster.FindAsync(vm.ItemMasterID);
                 // If the finished item is missing, null is returned before the save, so the copied
                 // view model values and the status are not written.
-                if (child == null) return null;
+                if (finishedItem == null) return null;
                 // Completion receives the full header quantity of the finished item into the
                 // receipt location, store and bin, tagged "WR". This happens before the status is
                 // set to "Complete", so the stock change and the new status go out in the same
                 // save.
-                BaseAccountingLogic.ReceiveInventory(model.Quantity, child.IDItemMaster, model.ReceiptLocationCode, model.ReceiptStore, model.ReceiptBin, DateTime.Now, null, null, "WR");
+                BaseAccountingLogic.ReceiveInventory(model.Quantity, finishedItem.IDItemMaster, model.ReceiptLocationCode, model.ReceiptStore, model.ReceiptBin, DateTime.Now, null, null, "WR");
                 model.WorkOrderHeaderStatusSys = "Complete";
             }
             await db.SaveChangesAsync();
@@ -332,7 +332,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
                         // A line whose item is not among the parent's BOM children gets 0 here,
                         // which sets its needed quantity to 0; the issued quantity stays what was
                         // issued. The cast applies to the BOM Quantity that is picked.
-                        itemQuantity = (decimal)itemBOM.Where(i => i.ChildItemMasterID.Equals(item.ItemMasterID)).Select(a => a.Quantity).FirstOrDefault();
+                        itemQuantity = itemBOM.Where(i => i.ChildItemMasterID.Equals(item.ItemMasterID)).Select(a => a.Quantity).FirstOrDefault();
                         item.QuantityNeeded = quantity* itemQuantity;
                     }
 

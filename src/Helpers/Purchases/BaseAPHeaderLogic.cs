@@ -8,7 +8,6 @@ using Talrenia.Accounting.ViewModels.GLHeader;
 using Talrenia.Common.Helpers;
 using Talrenia.Common.EFCore;
 using Talrenia.Common.Models;
-using Talrenia.Company.Data;
 
 
 namespace Talrenia.Accounting.Helpers.Purchases
@@ -51,13 +50,13 @@ namespace Talrenia.Accounting.Helpers.Purchases
         {
             // New invoices start as Payable and Pending, dated now. Pending is the only status
             // that allows deletion.
-            APHeaderViewModel invm = new APHeaderViewModel();
+            APHeaderViewModel vm = new APHeaderViewModel();
 
-            invm.InvoiceDate = System.DateTime.Now;
-            invm.APHeaderTypeSys = "Payable";
-            invm.APHeaderStatusSys = "Pending";
+            vm.InvoiceDate = System.DateTime.Now;
+            vm.APHeaderTypeSys = "Payable";
+            vm.APHeaderStatusSys = "Pending";
 
-            return invm;
+            return vm;
         }
 
         /// <summary>
@@ -76,15 +75,15 @@ namespace Talrenia.Accounting.Helpers.Purchases
             APHeaderVM.DiscountDate = discountFields.DiscountDate;
             APHeaderVM.DiscountAmount = discountFields.DiscountAmount;
 
-            var ARHeader = db.APHeader.New();
+            var APHeader = db.APHeader.New();
 
 
-            Reflection.ReflectionCopy(APHeaderVM, ARHeader);
+            Reflection.ReflectionCopy(APHeaderVM, APHeader);
 
-            db.APHeader.Add(ARHeader);
+            db.APHeader.Add(APHeader);
             await db.SaveChangesAsync();
 
-            return ARHeader;
+            return APHeader;
         }
 
         /// <summary>
@@ -113,24 +112,23 @@ namespace Talrenia.Accounting.Helpers.Purchases
             // applied gives 750.
             APHeaderVM.SubtotalAmount = APHeader.InvoiceAmount - APHeader.AppliedAmount;
 
-            // The data context must also implement ICompanyDbContext, or this cast throws. If no
-            // company matches, the payee fields keep the values copied from the invoice.
-            var vinCompany = ((ICompanyDbContext<TKey>)db).Company.Find(APHeaderVM.PayToCompanyID);
+            // If no company matches, the payee fields keep the values copied from the invoice.
+            var payToCompany = db.Company.Find(APHeaderVM.PayToCompanyID);
 
-                if (vinCompany != null)
+                if (payToCompany != null)
                 {
-                    APHeaderVM.PayToCompanyNumber = vinCompany.CompanyNumber;
-                    APHeaderVM.PayToCompanyName = vinCompany.CompanyName;
+                    APHeaderVM.PayToCompanyNumber = payToCompany.CompanyNumber;
+                    APHeaderVM.PayToCompanyName = payToCompany.CompanyName;
 
                     // The payee name and address always come from the company record, replacing
                     // any values copied from the invoice.
-                    APHeaderVM.PayToName = vinCompany.CompanyName;
-                    APHeaderVM.PayToAddress1 = vinCompany.Address1;
-                    APHeaderVM.PayToAddress2 = vinCompany.Address2;
-                    APHeaderVM.PayToCity = vinCompany.City;
-                    APHeaderVM.PayToState = vinCompany.State;
-                    APHeaderVM.PayToZipCode = vinCompany.ZipCode;
-                    APHeaderVM.PayToCountry = vinCompany.Country;
+                    APHeaderVM.PayToName = payToCompany.CompanyName;
+                    APHeaderVM.PayToAddress1 = payToCompany.Address1;
+                    APHeaderVM.PayToAddress2 = payToCompany.Address2;
+                    APHeaderVM.PayToCity = payToCompany.City;
+                    APHeaderVM.PayToState = payToCompany.State;
+                    APHeaderVM.PayToZipCode = payToCompany.ZipCode;
+                    APHeaderVM.PayToCountry = payToCompany.Country;
 
                 }
 

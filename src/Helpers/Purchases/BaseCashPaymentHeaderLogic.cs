@@ -87,8 +87,8 @@ namespace Talrenia.Accounting.Helpers.Purchases
             }
             var glAccountId = cashPaymentHeader.GLAccountID;
             // An unset key (default(TKey)) counts as no account chosen.
-            var glAccount = glAccountId.Equals(default(TKey));
-            if (glAccount)
+            var noAccount = glAccountId.Equals(default(TKey));
+            if (noAccount)
             {
                 tracker.AddModelError(nameof(cashPaymentHeader.GLAccountNumber), "Please enter an Account");
             }
@@ -198,7 +198,7 @@ namespace Talrenia.Accounting.Helpers.Purchases
                 // NextCheck to 1043. A reference that is not an integer, or an account with no
                 // GLChecking row, leaves NextCheck as it was.
                 if (glChecking != null && int.TryParse(model.Reference, out check)) glChecking.NextCheck = check + 1; //increments NextCheck
-            };
+            }
             db.SaveChanges();
             if (gridAPApproval != null)
             {
@@ -292,8 +292,8 @@ namespace Talrenia.Accounting.Helpers.Purchases
             else
             {
                 //undo stuff
-                var generalLedgers = db.APApproval.Where(a => a.CashPaymentHeaderID.Equals(model.IDCashPaymentHeader));
-                db.APApproval.RemoveRange(generalLedgers);
+                var approvals = db.APApproval.Where(a => a.CashPaymentHeaderID.Equals(model.IDCashPaymentHeader));
+                db.APApproval.RemoveRange(approvals);
                 db.CashPaymentHeader.Remove(model);
                 await db.SaveChangesAsync();
                 return new StatusResult<TKey?>() { status = "ERROR", message = glResult };
@@ -313,8 +313,8 @@ namespace Talrenia.Accounting.Helpers.Purchases
                 tracker.AddModelError(nameof(cashPaymentHeader.Amount), "Please enter an Amount");
             }
             var glAccountId = cashPaymentHeader.GLAccountID;
-            var glAccount = glAccountId.Equals(default(TKey));
-            if (glAccount)
+            var noAccount = glAccountId.Equals(default(TKey));
+            if (noAccount)
             {
                 tracker.AddModelError(nameof(cashPaymentHeader.GLAccountNumber), "Please enter an Account");
             }

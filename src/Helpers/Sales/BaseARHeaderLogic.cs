@@ -389,13 +389,13 @@ namespace Talrenia.Accounting.Helpers.Sales
                 // template as a ViewBag entry.
                 aRHeaderEmailViewModel.ReflectionCopyToDictionary(ViewBag);
 
-                List<EmailAttachment>? attachments1 = new();
-                attachments1.Add(attachment);
+                List<EmailAttachment>? emailAttachments = new();
+                emailAttachments.Add(attachment);
 
                 TemplatedEmailRazorOptions<TKey> templatedEmailRazorOptions = new(configurationSettings, "Sales Invoice Email");
                 templatedEmailRazorOptions.ViewBag = ViewBag;
                 templatedEmailRazorOptions.EmailAddress.Add(aRHeaderEmailViewModel.EmailAddress);
-                templatedEmailRazorOptions.Attachments = attachments1;
+                templatedEmailRazorOptions.Attachments = emailAttachments;
                 // The table link ties the sent email to this invoice record.
                 templatedEmailRazorOptions.TableLinks.Add(new TableLink<TKey>("ARHeader", aRHeaderEmailViewModel.IDARHeader));
 
@@ -405,8 +405,7 @@ namespace Talrenia.Accounting.Helpers.Sales
             }
             catch (Exception exception)
             {
-                System.Exception exception1 = exception;
-                Logger.LogError(exception1);
+                Logger.LogError(exception);
                 return false;
             }
         }

@@ -54,31 +54,31 @@ namespace Talrenia.Accounting.Helpers.Sales
 			TKey chID = ch.IDCashReceiptHeader;
 
 			//Creating Cash Receipt Details and updating AR Invoice
-			foreach (var o in gridOpenInvoices)
+			foreach (var openInvoice in gridOpenInvoices)
 			{
 				// Rows with no applied amount are skipped, so a discount entered without an
 				// applied amount is not recorded.
-				if (o.AppliedAmount != 0)
+				if (openInvoice.AppliedAmount != 0)
 				{
 					var cd = db.CashReceiptDetail.New();
 
 					cd.CashReceiptHeaderID = ch.IDCashReceiptHeader;
-					cd.Amount = o.AppliedAmount;
-					cd.Discount = o.DiscountAmount;
-					cd.RecordID = o.IDARHeader;
+					cd.Amount = openInvoice.AppliedAmount;
+					cd.Discount = openInvoice.DiscountAmount;
+					cd.RecordID = openInvoice.IDARHeader;
 					// Types other than Invoice, Finance Charge and Credit Memo leave the detail
 					// type unset.
-					if (o.ARHeaderTypeSys == "Invoice" || o.ARHeaderTypeSys == "Finance Charge") cd.CashReceiptDetailTypeSys = "Sales Invoice";
-					else if (o.ARHeaderTypeSys == "Credit Memo") cd.CashReceiptDetailTypeSys = "Credit Memo";
+					if (openInvoice.ARHeaderTypeSys == "Invoice" || openInvoice.ARHeaderTypeSys == "Finance Charge") cd.CashReceiptDetailTypeSys = "Sales Invoice";
+					else if (openInvoice.ARHeaderTypeSys == "Credit Memo") cd.CashReceiptDetailTypeSys = "Credit Memo";
 
 					db.CashReceiptDetail.Add(cd);
 
 					//Updateing AR Invoice
-					IARHeader<TKey> inv = db.ARHeader.Find(o.IDARHeader);
+					IARHeader<TKey> inv = db.ARHeader.Find(openInvoice.IDARHeader);
 					if (inv != null)
 					{
-						inv.AppliedAmount += o.AppliedAmount;
-						inv.DiscountAmount += o.DiscountAmount;
+						inv.AppliedAmount += openInvoice.AppliedAmount;
+						inv.DiscountAmount += openInvoice.DiscountAmount;
 
 						// Completion counts the discount: total 100 with 95 applied and 5 discount
 						// is complete. Overpayment also completes it. The status is never set back
@@ -126,10 +126,10 @@ namespace Talrenia.Accounting.Helpers.Sales
 		{
 			var vm = new CashReceiptHeaderViewModel();
 
-			ICashReceiptHeader<TKey> m = await db.CashReceiptHeader.Where(a => a.IDCashReceiptHeader.Equals(IDCashReceiptHeader)).FirstOrDefaultAsync();
-			if (m != null)
+			ICashReceiptHeader<TKey> model = await db.CashReceiptHeader.Where(a => a.IDCashReceiptHeader.Equals(IDCashReceiptHeader)).FirstOrDefaultAsync();
+			if (model != null)
 			{
-				m.ReflectionCopy(vm);
+				model.ReflectionCopy(vm);
 
 				ICompany<TKey> company = db.Company.Where(c => c.IDCompany.Equals(vm.BillToCompanyID)).FirstOrDefault();
 				vm.BillTo = company?.CompanyNumber;
@@ -152,13 +152,13 @@ namespace Talrenia.Accounting.Helpers.Sales
 
 		public virtual async Task<bool> SaveCashReceiptHeader(ICashReceiptHeaderViewModel<TKey> vm)
 		{
-			ICashReceiptHeader<TKey> m = await db.CashReceiptHeader.Where(a => a.IDCashReceiptHeader.Equals(vm.IDCashReceiptHeader)).FirstOrDefaultAsync();
+			ICashReceiptHeader<TKey> model = await db.CashReceiptHeader.Where(a => a.IDCashReceiptHeader.Equals(vm.IDCashReceiptHeader)).FirstOrDefaultAsync();
 
-			if (m != null)
+			if (model != null)
 			{
 				// Every matching property on the view model overwrites the stored header before
 				// saving.
-				vm.ReflectionCopy(m);
+				vm.ReflectionCopy(model);
 
 				try
 				{

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.EntityFrameworkCore;
 using Talrenia.Common.Helpers;
-using Talrenia.Company.Data;
 using Talrenia.EmailNote.Helpers;
 using Talrenia.Workflow.Actions;
 using Talrenia.Attachments.Common;
@@ -99,9 +98,7 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
         protected virtual async Task PurchasingAgentEmail(Models.ISOHeader<TKey> soheader)
         {
 
-            // The accounting context is cast to the company context to reach Contact, so the
-            // registered context must implement both.
-            var emails = await ((ICompanyDbContext<TKey>)db).Contact
+            var emails = await db.Contact
                 .Where(c => c.CompanyID.Equals(soheader.BillToCompanyID) && c.TitleCode == "Purchasing" &&
                     (c.EmailAddress ?? "").Trim() != "")
                 .Select(c => c.EmailAddress)
@@ -124,14 +121,14 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
          
                 var viewbag = new Dictionary<string, object>();
                 Common.Helpers.Reflection.ReflectionCopyToDictionary(info, viewbag);
-                var Attachments = new List<EmailAttachment>();
-                Attachments.Add(attachment);
+                var attachments = new List<EmailAttachment>();
+                attachments.Add(attachment);
                 var emailOptions = new TemplatedEmailRazorOptions<TKey>(config, "Sales Order Email");
                 emailOptions.ViewBag = viewbag;
-                emailOptions.Attachments = Attachments;
+                emailOptions.Attachments = attachments;
                 emailOptions.EmailAddress.AddRange(emails);
                 emailOptions.TableLinks.Add(new TableLink<TKey>("SOHeader", info.IDSOHeader));
-                var sendEmailResult = await EmailClient.TemplatedEmailRazor(emailOptions);
+                await EmailClient.TemplatedEmailRazor(emailOptions);
             }
         }
     }

@@ -46,7 +46,7 @@ namespace Talrenia.Accounting.Workflow.Actions.SOHeader
         {
             // Only contacts at the bill-to company with title code exactly "Purchasing" and an
             // address that is not null, empty or all whitespace count.
-            var emails = await ((Talrenia.Company.Data.ICompanyDbContext<TKey>)db).Contact.Where(c => c.CompanyID.Equals(soheader.BillToCompanyID) && c.TitleCode == "Purchasing" && (c.EmailAddress ?? "").Trim() != "").Select(c => c.EmailAddress).ToListAsync();
+            var emails = await db.Contact.Where(c => c.CompanyID.Equals(soheader.BillToCompanyID) && c.TitleCode == "Purchasing" && (c.EmailAddress ?? "").Trim() != "").Select(c => c.EmailAddress).ToListAsync();
 
 
             // The message goes to the purchasing contacts found here; no contacts means no e-mail
