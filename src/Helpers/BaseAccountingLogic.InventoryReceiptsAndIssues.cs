@@ -190,7 +190,7 @@ namespace Talrenia.Accounting.Helpers
 
                         iLotSerial.Quantity += Quantity;
                     }
-                        iLocation.Quantity += Quantity;
+                    iLocation.Quantity += Quantity;
 
 
 

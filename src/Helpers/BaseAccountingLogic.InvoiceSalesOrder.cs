@@ -196,40 +196,40 @@ namespace Talrenia.Accounting.Helpers
                     // posts the credit entries but skips the receivable debit.
                     if (totalAmount != 0)
                     {
-                        List<GLDetailViewModelWrapper<TKey>> gLDetailViewModelWrappers = new List<GLDetailViewModelWrapper<TKey>>();
+                        List<GLDetailViewModelWrapper<TKey>> glLines = new List<GLDetailViewModelWrapper<TKey>>();
                         // Revenue is credited at the undiscounted amount, offset by the discount
                         // debit below. The guard compares priorAmount with the tax total rather
                         // than with zero.
                         if (priorAmount - taxTotal > 0)
                         {
-                            GLDetailViewModelWrapper<TKey> gLDetailViewModelWrapper = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                            gLDetailViewModelWrapper.GLDetail.GLAccountID = applicationDefault.RevenueGLAccountID.GetValueOrDefault();
-                            gLDetailViewModelWrapper.Credit = priorAmount;
-                            gLDetailViewModelWrappers.Add(gLDetailViewModelWrapper);
+                            GLDetailViewModelWrapper<TKey> glLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                            glLine.GLDetail.GLAccountID = applicationDefault.RevenueGLAccountID.GetValueOrDefault();
+                            glLine.Credit = priorAmount;
+                            glLines.Add(glLine);
                         }
                         if (taxTotal > 0)
                         {
-                            GLDetailViewModelWrapper<TKey> gLDetailViewModelWrapper = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                            gLDetailViewModelWrapper.GLDetail.GLAccountID = applicationDefault.SalesTaxPayableGLAccountID.GetValueOrDefault();
-                            gLDetailViewModelWrapper.Credit = taxTotal;
-                            gLDetailViewModelWrappers.Add(gLDetailViewModelWrapper);
+                            GLDetailViewModelWrapper<TKey> glLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                            glLine.GLDetail.GLAccountID = applicationDefault.SalesTaxPayableGLAccountID.GetValueOrDefault();
+                            glLine.Credit = taxTotal;
+                            glLines.Add(glLine);
                         }
                         // Cost of goods is credited to inventory clearing and debited to COGS in
                         // equal amounts. Both entries appear only when the cost is positive, so
                         // return-heavy invoices post no cost entries.
                         if (costOfGoods > 0)
                         {
-                            GLDetailViewModelWrapper<TKey> gLDetailViewModelWrapper = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                            gLDetailViewModelWrapper.GLDetail.GLAccountID = applicationDefault.InventoryClearingGLAccountID.GetValueOrDefault();
-                            gLDetailViewModelWrapper.Credit = costOfGoods;
-                            gLDetailViewModelWrappers.Add(gLDetailViewModelWrapper);
+                            GLDetailViewModelWrapper<TKey> glLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                            glLine.GLDetail.GLAccountID = applicationDefault.InventoryClearingGLAccountID.GetValueOrDefault();
+                            glLine.Credit = costOfGoods;
+                            glLines.Add(glLine);
                         }
                         if (totalAmount > 0)
                         {
-                            GLDetailViewModelWrapper<TKey> gLDetailViewModelWrapper = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                            gLDetailViewModelWrapper.GLDetail.GLAccountID = applicationDefault.ARGLAccountID.GetValueOrDefault();
-                            gLDetailViewModelWrapper.Debit = totalAmount;
-                            gLDetailViewModelWrappers.Add(gLDetailViewModelWrapper);
+                            GLDetailViewModelWrapper<TKey> glLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                            glLine.GLDetail.GLAccountID = applicationDefault.ARGLAccountID.GetValueOrDefault();
+                            glLine.Debit = totalAmount;
+                            glLines.Add(glLine);
                         }
 
                         // The discount entry appears only when discounted prices total less than
@@ -237,20 +237,20 @@ namespace Talrenia.Accounting.Helpers
                         // debits 10.00.
                         if (priorAmount - subtotal > 0)
                         {
-                            GLDetailViewModelWrapper<TKey> gLDetailViewModelWrapper = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                            gLDetailViewModelWrapper.GLDetail.GLAccountID = applicationDefault.SalesDiscountGLAccountID.GetValueOrDefault();
-                            gLDetailViewModelWrapper.Debit = priorAmount - subtotal;
-                            gLDetailViewModelWrappers.Add(gLDetailViewModelWrapper);
+                            GLDetailViewModelWrapper<TKey> glLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                            glLine.GLDetail.GLAccountID = applicationDefault.SalesDiscountGLAccountID.GetValueOrDefault();
+                            glLine.Debit = priorAmount - subtotal;
+                            glLines.Add(glLine);
                         }
                         if (costOfGoods > 0)
                         {
-                            GLDetailViewModelWrapper<TKey> gLDetailViewModelWrapper = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
-                            gLDetailViewModelWrapper.GLDetail.GLAccountID = applicationDefault.COGSGLAccountID.GetValueOrDefault();
-                            gLDetailViewModelWrapper.Debit = costOfGoods;
-                            gLDetailViewModelWrappers.Add(gLDetailViewModelWrapper);
+                            GLDetailViewModelWrapper<TKey> glLine = new GLDetailViewModelWrapper<TKey>(db.GLDetail.New());
+                            glLine.GLDetail.GLAccountID = applicationDefault.COGSGLAccountID.GetValueOrDefault();
+                            glLine.Debit = costOfGoods;
+                            glLines.Add(glLine);
                         }
                         string memo = "Sales Invoice: " + arHeader.IDARHeader.ToString();
-                        PostGL(DateTime.Now, "ARHeader", arHeader.IDARHeader, memo, gLDetailViewModelWrappers);
+                        PostGL(DateTime.Now, "ARHeader", arHeader.IDARHeader, memo, glLines);
                     }
                 }
             }

@@ -180,16 +180,16 @@ namespace Talrenia.Accounting.Helpers
 
                 foreach (var detail in glDetail)
                 {
-                    var gLDetail = db.GLDetail.New();
+                    var newDetail = db.GLDetail.New();
 
                     // Links through the navigation property, so the header key is assigned when
                     // both are saved together.
-                    gLDetail.GLHeader = glHeader;
-                    gLDetail.GLDetailTypeSys = detail.GLDetail.GLDetailTypeSys;
-                    gLDetail.Amount = detail.GLDetail.Amount;
-                    gLDetail.GLAccountID = detail.GLDetail.GLAccountID;
+                    newDetail.GLHeader = glHeader;
+                    newDetail.GLDetailTypeSys = detail.GLDetail.GLDetailTypeSys;
+                    newDetail.Amount = detail.GLDetail.Amount;
+                    newDetail.GLAccountID = detail.GLDetail.GLAccountID;
 
-                    db.Add(gLDetail);
+                    db.Add(newDetail);
                 }
 
                 db.SaveChanges();

@@ -373,10 +373,10 @@ namespace Talrenia.Accounting.Helpers.Sales
 
                 string? emailAddress = vm.EmailAddress;
 
-                var aRHeaderEmailViewModel = new ARHeaderEmailViewModel();
-                vm.ReflectionCopy(aRHeaderEmailViewModel);
+                var emailViewModel = new ARHeaderEmailViewModel();
+                vm.ReflectionCopy(emailViewModel);
 
-                aRHeaderEmailViewModel.Recipient = contact is not null ? contact.FirstName + " " + contact.LastName : vm.EmailAddress;
+                emailViewModel.Recipient = contact is not null ? contact.FirstName + " " + contact.LastName : vm.EmailAddress;
 
                 EmailAttachment attachment = new()
                 {
@@ -387,17 +387,17 @@ namespace Talrenia.Accounting.Helpers.Sales
                 Dictionary<string, object> ViewBag = new();
                 // Every property of the email view model is exposed to the "Sales Invoice Email"
                 // template as a ViewBag entry.
-                aRHeaderEmailViewModel.ReflectionCopyToDictionary(ViewBag);
+                emailViewModel.ReflectionCopyToDictionary(ViewBag);
 
                 List<EmailAttachment>? emailAttachments = new();
                 emailAttachments.Add(attachment);
 
                 TemplatedEmailRazorOptions<TKey> templatedEmailRazorOptions = new(configurationSettings, "Sales Invoice Email");
                 templatedEmailRazorOptions.ViewBag = ViewBag;
-                templatedEmailRazorOptions.EmailAddress.Add(aRHeaderEmailViewModel.EmailAddress);
+                templatedEmailRazorOptions.EmailAddress.Add(emailViewModel.EmailAddress);
                 templatedEmailRazorOptions.Attachments = emailAttachments;
                 // The table link ties the sent email to this invoice record.
-                templatedEmailRazorOptions.TableLinks.Add(new TableLink<TKey>("ARHeader", aRHeaderEmailViewModel.IDARHeader));
+                templatedEmailRazorOptions.TableLinks.Add(new TableLink<TKey>("ARHeader", emailViewModel.IDARHeader));
 
                 await EmailClient.TemplatedEmailRazor(templatedEmailRazorOptions);
 
