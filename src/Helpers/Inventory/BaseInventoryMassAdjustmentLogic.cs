@@ -37,9 +37,7 @@ namespace Talrenia.Accounting.Helpers.Inventory
                 var item = await db.ItemMaster.FindAsync(adjustment.IDItemMaster);
                 if (item != null)
                 {
-                    string Field = adjustment.Field;
-
-                    switch (Field)
+                    switch (adjustment.Field)
                     {
                         case "Price":
                             // A null NewValue keeps the existing value. The same rule applies in
