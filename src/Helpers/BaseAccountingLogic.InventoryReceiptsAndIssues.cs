@@ -291,7 +291,7 @@ namespace Talrenia.Accounting.Helpers
         {
             bool Rtn = false;
 
-            TKey? TableID = null;
+            TKey? ItemLotSerialID = null;
 
             IItemMaster<TKey> iMaster = db.ItemMaster.Find(ItemMasterID);
 
@@ -349,7 +349,7 @@ namespace Talrenia.Accounting.Helpers
                         itemLotSerial.Quantity += Quantity;
                     }
 
-                    TableID = itemLotSerial.IDItemLotSerial;
+                    ItemLotSerialID = itemLotSerial.IDItemLotSerial;
                 }
                 else if (iMaster.LotSerialTypeSys == "SerialReceipt" && ItemSerial is not null)
                 {
@@ -373,13 +373,13 @@ namespace Talrenia.Accounting.Helpers
                     }
 
 
-                    TableID = itemLotSerial.IDItemLotSerial;
+                    ItemLotSerialID = itemLotSerial.IDItemLotSerial;
                 }
 
                 IItemTransaction<TKey> iTransaction = db.ItemTransaction.New();
                 iTransaction.ItemMasterID = ItemMasterID;
                 iTransaction.ItemLocationID = itemLocation.IDItemLocation;
-                iTransaction.ItemLotSerialID = TableID;
+                iTransaction.ItemLotSerialID = ItemLotSerialID;
                 iTransaction.ItemTransactionTypeSys = TransactionType;
                 iTransaction.TransactionCost = iMaster.AverageCost;
                 iTransaction.Quantity = Quantity;
